@@ -1009,7 +1009,7 @@ namespace EVTARIX.ZScript
       {
         // Without a global config, every port found is registered under its own name as both ID
         // and connection, and a device type of 0 accepts any device.
-        devInfoList.Add(zp.Name, new DeviceConfig(zp, zp.Name, zp.Name, 0,  new EVTARIX.ZPortLib.PortSettings(zp.Name, true)));
+        devInfoList.Add(zp.Name, new DeviceConfig(null, zp.Name, zp.Name, 0,  new EVTARIX.ZPortLib.PortSettings(zp.Name, true)));
       }
 
       // Keeps the directory including its trailing backslash. A name with no backslash gives an
@@ -1587,7 +1587,7 @@ namespace EVTARIX.ZScript
 			//Load Default Configuration file.
 			xmlDoc.Load(XMLFile);
 
-			XmlNode    root    = xmlDoc.DocumentElement;
+			XmlElement root    = xmlDoc.DocumentElement;
 			XmlNodeList nodeLst = root.GetElementsByTagName(xmlEntryName);
 
 			return nodeLst;
@@ -1734,20 +1734,20 @@ namespace EVTARIX.ZScript
       switch(sParity.ToUpper())
       {
 				case "EVEN":
-					return (EVTARIX.ZPortLib.PortSettings.ParityValue.EVEN);
+					return (EVTARIX.ZPortLib.PortSettings.ParityValue.PARITY_EVEN);
 
 				case "MARK":
-					return (EVTARIX.ZPortLib.PortSettings.ParityValue.MARK);
+					return (EVTARIX.ZPortLib.PortSettings.ParityValue.PARITY_MARK);
 
 				default:
 				case "NONE":
-					return (EVTARIX.ZPortLib.PortSettings.ParityValue.NONE);
+					return (EVTARIX.ZPortLib.PortSettings.ParityValue.PARITY_NONE);
 
 				case "ODD":
-					return (EVTARIX.ZPortLib.PortSettings.ParityValue.ODD);
+					return (EVTARIX.ZPortLib.PortSettings.ParityValue.PARITY_ODD);
 
 				case "SPACE":
-					return (EVTARIX.ZPortLib.PortSettings.ParityValue.SPACE);
+					return (EVTARIX.ZPortLib.PortSettings.ParityValue.PARITY_SPACE);
       }
     } // END StringToParity
 
@@ -1758,10 +1758,10 @@ namespace EVTARIX.ZScript
       {
 				default: 
 				case "1":
-					return (EVTARIX.ZPortLib.PortSettings.StopBitsValue.ONE);
+					return (EVTARIX.ZPortLib.PortSettings.StopBitsValue.STOPBITS_1);
 
 				case "2":
-					return (EVTARIX.ZPortLib.PortSettings.StopBitsValue.TWO);
+					return (EVTARIX.ZPortLib.PortSettings.StopBitsValue.STOPBITS_2);
       }
     } // END StringToStopBits
 
