@@ -529,9 +529,9 @@ namespace EVTARIX.ZPortLib
             Type t = payloadObj.GetType();
             // unseal Cache monitoring
             object Cache = t.GetType().GetProperty("Cache",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(t, null);
-            Cache.GetType().GetField("m_fieldInfoCache",
-                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic).SetValue(Cache, null);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetValue(t, null);
+            Cache?.GetType().GetField("m_fieldInfoCache",
+                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic)?.SetValue(Cache, null);
 
             FieldInfo[] fieldInfo = t.GetFields();
             ZPort.SEND_ERROR_CODE retVal = ZPort.SEND_ERROR_CODE.NO_ERROR;
@@ -794,9 +794,9 @@ namespace EVTARIX.ZPortLib
 
             // unseal Cache monitoring
             object Cache = rspCmdType.GetType().GetProperty("Cache",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(rspCmdType, null);
-            Cache.GetType().GetField("m_fieldInfoCache",
-                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic).SetValue(Cache, null);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetValue(rspCmdType, null);
+            Cache?.GetType().GetField("m_fieldInfoCache",
+                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic)?.SetValue(Cache, null);
 
             // Get field information
             FieldInfo[] fieldInfo = rspCmdType.GetFields();
@@ -827,9 +827,9 @@ namespace EVTARIX.ZPortLib
 
             // unseal Cache monitoring
             object Cache = rspCmdType.GetType().GetProperty("Cache",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(rspCmdType, null);
-            Cache.GetType().GetField("m_fieldInfoCache",
-                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic).SetValue(Cache, null);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetValue(rspCmdType, null);
+            Cache?.GetType().GetField("m_fieldInfoCache",
+                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic)?.SetValue(Cache, null);
 
             // Get field information
             FieldInfo[] fieldInfo = rspCmdType.GetFields();
@@ -1028,9 +1028,9 @@ namespace EVTARIX.ZPortLib
 
             // unseal Cache monitoring
             object Cache = t.GetType().GetProperty("Cache",
-                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(t, null);
-            Cache.GetType().GetField("m_fieldInfoCache",
-                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic).SetValue(Cache, null);
+                BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetValue(t, null);
+            Cache?.GetType().GetField("m_fieldInfoCache",
+                BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic)?.SetValue(Cache, null);
 
             PopulateRspObj(ref sysAppMsg, t.GetFields(), bfr, ref i, swap);
 
@@ -1051,10 +1051,10 @@ namespace EVTARIX.ZPortLib
 
                 // unseal Cache monitoring
                 object Cache = objType.GetType().GetProperty("Cache",
-                    BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly).GetValue(objType, null);
+                    BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)?.GetValue(objType, null);
 
-                Cache.GetType().GetField("m_fieldInfoCache",
-                    BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic).SetValue(Cache, null);
+                Cache?.GetType().GetField("m_fieldInfoCache",
+                    BindingFlags.Instance | BindingFlags.FlattenHierarchy | BindingFlags.NonPublic)?.SetValue(Cache, null);
 
                 PopulateRspObj(ref newObject, objType.GetFields(), bfr, ref i, swap);
                 retAry[j] = newObject;

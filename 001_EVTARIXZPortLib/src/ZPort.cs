@@ -552,7 +552,7 @@ namespace EVTARIX.ZPortLib
 			if( eMsg.ID2 == ZPI2.MESSAGE_ID.SYS_OSAL_NV_WRITE_RESPONSE )
 			{
 				// this sync from NV to RAM and vice versa, thus need to re-query device info
-				SYS_GET_DEVICE_INFO msg = new SYS_GET_DEVICE_INFO();
+				EVTARIX.ZPI2.UTIL_GET_DEVICE_INFO msg = new EVTARIX.ZPI2.UTIL_GET_DEVICE_INFO();
 				SendMsg( msg );
 				gotSysInfo = false;
 			}
@@ -712,9 +712,9 @@ namespace EVTARIX.ZPortLib
 				Type objectType = msg.GetType();
 				// Clear the cached field infos
 				PropertyInfo piInfo = objectType.GetType().GetProperty("Cache", BindingFlags.NonPublic|BindingFlags.Instance|BindingFlags.DeclaredOnly);
-				object objInfo = piInfo.GetValue(objectType,null);
-				FieldInfo fiInfo= objInfo.GetType().GetField("m_fieldInfoCache",BindingFlags.Instance|BindingFlags.FlattenHierarchy|BindingFlags.NonPublic);
-				fiInfo.SetValue(objInfo,null);
+				object objInfo = piInfo?.GetValue(objectType,null);
+				FieldInfo fiInfo= objInfo?.GetType().GetField("m_fieldInfoCache",BindingFlags.Instance|BindingFlags.FlattenHierarchy|BindingFlags.NonPublic);
+				fiInfo?.SetValue(objInfo,null);
 				// Get field info
 				FieldInfo[] fields = objectType.GetFields();
 				foreach (FieldInfo info in fields)
@@ -1328,7 +1328,7 @@ namespace EVTARIX.ZPortLib
 		/// </summary>
 		public SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_TYPE DeviceType
 		{
-			get { return devType_ZPI1; }
+			get { return msgQueue.MtVer == SpiFormatVersion.SPI_VER1 ? devType_ZPI1 : (SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_TYPE)devType_ZPI2; }
 		}
 
 		/// <summary>
@@ -1336,7 +1336,7 @@ namespace EVTARIX.ZPortLib
 		/// </summary>
 		public SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_STATE DeviceState
 		{
-			get { return devState_ZPI1; }
+			get { return msgQueue.MtVer == SpiFormatVersion.SPI_VER1 ? devState_ZPI1 : (SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_STATE)devState_ZPI2; }
 		}
 
 		/// <summary>
