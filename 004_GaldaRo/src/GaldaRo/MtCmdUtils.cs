@@ -102,6 +102,8 @@ namespace GaldaRo
 
                                         TxDataThread.TxData txCommand = new TxDataThread.TxData();
                                         txCommand.cmdName = cmdName;
+                                        // Any non-zero timeoutMs, even a negative one, turns on
+                                        // stop-wait.
                                         if (timeoutMs == 0)
                                         {
                                             txCommand.stopWait = false;

@@ -545,7 +545,7 @@ namespace GaldaRo
             addrType = new AfAddrType();
             addrType.mode       = AfAddrType.Mode.afAddr16Bit;
             addrType.shortAddr  = 0x0000;
-            addrType.extAddr    = null;
+            addrType.extAddr    = new byte[8];
             addrType.endPoint   = 0x00;
             addrType.panId      = 0x0000;
 
@@ -564,8 +564,7 @@ namespace GaldaRo
                     }
                     else if (addrType.mode == AfAddrType.Mode.afAddr64Bit)
                     {
-                        // extAddr starts as null here; the read call supplies the array through
-                        // ref.
+                        // extAddr is eight bytes, the count the read call fills.
                         dataUtils.UnloadDataBytes(stream, ref index, ref addrType.extAddr, ref error);
                     }
 
