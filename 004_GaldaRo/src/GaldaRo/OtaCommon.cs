@@ -317,7 +317,7 @@ namespace GaldaRo
         /// For example, manufacturer 0x1234, type 0x0005 and version 0x00000010 give
         /// "1234-0005-0010.zigbee". Returns false only for a null name.
         /// </summary>
-        public bool OtaGetFileName(string name, ZclOTA_FileID fileId, string text)
+        public bool OtaGetFileName(ref string name, ZclOTA_FileID fileId, string text)
         {
             bool isParsed = false;
 
