@@ -2138,9 +2138,9 @@ namespace EVTARIX.ZScript
 						}
 					}
 
-					// The local number is computed relative to this file, but GetSrcAtLine is
-					// given the merged line number, counted within this file's merged source.
-					return ("\nFile: " + fInfo.FileName + "\nLine: " + (lineNum - fInfo.StartsAtLine - includedLines + 1).ToString() + "\nSource: " + fInfo.GetSrcAtLine(lineNum));
+					// The source line is looked up in this file's merged source, which starts at
+					// StartsAtLine.
+					return ("\nFile: " + fInfo.FileName + "\nLine: " + (lineNum - fInfo.StartsAtLine - includedLines + 1).ToString() + "\nSource: " + fInfo.GetSrcAtLine(lineNum - fInfo.StartsAtLine + 1));
 				}
 			}
 
