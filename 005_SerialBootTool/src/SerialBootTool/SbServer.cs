@@ -4,7 +4,8 @@ using System.Windows.Forms;
 using System.Collections;
 using GaldaRo;
 using GaldaRo.Ports;
-using GaldaRo.SbCmds;
+using static GaldaRo.SbCmds;
+using static SerialBootTool.SerialBootTool;
 
 namespace SerialBootTool
 {
@@ -1274,10 +1275,11 @@ namespace SerialBootTool
             uint transferLen;
 
             transferLen = SharedAppObjs.sbControl.rwBufferLen;
-            if (SharedAppObjs.sbControl.bootloaderRev > 0)
+            if (SharedAppObjs.sbControl.bootloaderRev > 0 && SharedAppObjs.sbControl.xferData != null)
             {
                 // This repeats the end-of-image clip from GetNextDataSet, so the length asked for
-                // matches the block that was written. Revision 0 always asks for rwBufferLen.
+                // matches the block that was written. Revision 0, and a read
+                // with no image loaded (encrypt), always asks for rwBufferLen.
                 uint addrBegin = SharedAppObjs.sbControl.seqNum * SharedAppObjs.sbControl.rwBufferLen;
                 if ((long)((ulong)SharedAppObjs.sbControl.xferData.Length - (ulong)addrBegin - (ulong)transferLen) <= 0)
                 {

@@ -395,6 +395,7 @@ namespace SerialBootTool
             // Image File Settings
             //
             tbImageFile.Text = Properties.Settings.Default.ImageFile_FileName;
+            cbNoResetVectorVerify.Checked = Properties.Settings.Default.NoResetVectorVerify;
 
             //
             // Gui Status
@@ -1002,6 +1003,8 @@ namespace SerialBootTool
             // LoadComplete when it ends.
             UserInputBasedOnImageTransfer(true);
 
+            Properties.Settings.Default.NoResetVectorVerify = cbNoResetVectorVerify.Checked;
+
             // log msg
             string str = "Begin Load Image -> Image File = " + Properties.Settings.Default.ImageFile_FileName + " -> No Reset Vector Verify = " + Properties.Settings.Default.NoResetVectorVerify.ToString();
             SharedObjects.log.Write(Logging.MsgType.Info, moduleName, str);
@@ -1081,6 +1084,9 @@ namespace SerialBootTool
 
                         // clear the address offset, used for EHAM targets
                         SharedAppObjs.sbControl.addrOffset = 0;
+
+                        // skip the reset vector bytes in verify if asked
+                        SharedAppObjs.sbControl.noResetVectorVerify = noResetVectorVerify;
 
                         // set result to failure (to be updated on each File Writer State)
                         SharedAppObjs.sbControl.result = SbControl.Result.Failure;
