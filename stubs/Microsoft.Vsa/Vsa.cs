@@ -8,12 +8,12 @@ namespace Microsoft.Vsa
 
   public enum VsaItemFlag { None }
 
-  public enum VsaError { ItemNotFound = unchecked((int)0x80133010) }
+  public enum VsaError { ItemNotFound }
 
   public class VsaException : Exception
   {
     public VsaException(string message) : base(message) { }
-    public VsaException(VsaError error, string message) : base(message) { HResult = (int)error; }
+    public VsaException(VsaError error, string message) : base(message) { }
     public VsaException(string message, Exception innerException) : base(message, innerException) { }
   }
 
