@@ -4,7 +4,7 @@
 HANDSHAKE as bootloader rev 0 or rev 1 (CC2538 or other), WRITE into its flash (0xFF elsewhere),
 READ back what the flash holds, ENABLE, and CRYPT (then READ returns the flash image XOR 0xA5, ending
 with a non-zero status). TGT_BOOTLOAD frames and the raw BLE force-boot (01 83 FE 00) are counted.
-Prints one line per frame received; keeps its flash in --flash FILE (read at start, written on change).
+Prints READY once the port is open, then one line per frame received; keeps its flash in --flash FILE (read at start, written on change).
 Usage: sbdevice.py PORT [--rev 0|1] [--cc2538] [--max-data N] [--flash FILE] [--corrupt OFFSET]
                          [--fail CMD] [--mute CMD]      (CMD: HANDSHAKE WRITE READ ENABLE CRYPT)"""
 import argparse, hashlib, os, struct, sys
@@ -32,6 +32,7 @@ if o.flash and os.path.exists(o.flash):
 counts = {}
 crypt = False
 fd = os.open(o.port, os.O_RDWR | os.O_NOCTTY)
+print('READY', flush=True)
 
 
 def save():
@@ -57,7 +58,7 @@ def handle(cmd, data):
     global crypt
     name = NAMES.get(cmd, '0x%02X' % cmd)
     counts[name] = counts.get(name, 0) + 1
-    print(name, counts[name], data.hex(), flush=True)
+    print(name, counts[name], *([data.hex()] if data else []), flush=True)
     if name == 'TGT_BOOTLOAD' or name in o.mute or cmd not in NAMES:
         return
     status = bytes([1 if name in o.fail else 0])

@@ -693,6 +693,14 @@ namespace SerialBootTool
                         SharedAppObjs.sbServer.TxCommandError("UTIL_ForceBoot");
                     }
                 }
+
+                // The frame is only queued: let the transmit thread write it before the port
+                // closes, as closing empties the queue.
+                for (int wait = 0; (wait < 20) && (SharedAppObjs.ioThreadMgr.txData.dataQ.GetQLength() > 0); wait++)
+                {
+                    Thread.Sleep(50);
+                }
+                Thread.Sleep(50);
             }
 
             // turn off port
