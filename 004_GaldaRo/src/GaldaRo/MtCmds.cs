@@ -29,6 +29,11 @@ namespace GaldaRo
                 /// </summary>
                 new public const string name = "MT_SYS_OSAL_NV_READ";
 
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.OsalNvRead;
+                }
+
                 public class Tx
                 {
                     public UInt16 id;
@@ -49,6 +54,11 @@ namespace GaldaRo
             public class OsalNvWrite
             {
                 new public const string name = "MT_SYS_OSAL_NV_WRITE";
+
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.OsalNvWrite;
+                }
 
                 public class Tx
                 {
@@ -91,6 +101,7 @@ namespace GaldaRo
             public class CallbackSubCmd
             {
                 new public const string name = "MT_UTIL_CALLBACK_SUB_CMD";
+                public const CmdId CmdID = CmdId.CallbackSubCmd;
 
                 public class Tx
                 {
@@ -149,6 +160,11 @@ namespace GaldaRo
             {
                 new public const string name = "OTA_APP_READ_ATTRIBUTE_REQ";
 
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.ReadAttributeReq;
+                }
+
                 public class Tx
                 {
                     /// <summary>
@@ -172,6 +188,11 @@ namespace GaldaRo
             {
                 new public const string name = "OTA_APP_IMAGE_NOTIFY_REQ";
 
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.ImageNotifyReq;
+                }
+
                 public class Tx
                 {
                     public byte type = 0x14;
@@ -190,6 +211,11 @@ namespace GaldaRo
             {
                 new public const string name = "OTA_APP_DISCOVERY_REQ";
 
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.DiscoveryReq;
+                }
+
                 public class Tx
                 {
                     public byte type = 0x14;
@@ -200,6 +226,11 @@ namespace GaldaRo
             public class JoinReq
             {
                 new public const string name = "OTA_APP_JOIN_REQ";
+
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.JoinReq;
+                }
 
                 public class Tx
                 {
@@ -213,6 +244,11 @@ namespace GaldaRo
             public class LeaveReq
             {
                 new public const string name = "OTA_APP_LEAVE_REQ";
+
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.LeaveReq;
+                }
 
                 public class Tx
                 {
@@ -296,6 +332,21 @@ namespace GaldaRo
             }
         }
 
+        public class Sapi
+        {
+            public class DeviceStart
+            {
+                /// <summary>
+                /// The role a device is started as, numbered as the stack's device types.
+                /// </summary>
+                public enum LogicalType
+                {
+                    Coordinator = 0,
+                    Router = 1,
+                }
+            }
+        }
+
         public class Nlme
         {
             public enum CmdId
@@ -311,6 +362,11 @@ namespace GaldaRo
             public class NetDiscReq
             {
                 new public const string name = "MT_NLME_NETWORK_DISCOVERY_REQ";
+
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.NetDiscReq;
+                }
 
                 public class Tx
                 {
@@ -442,6 +498,11 @@ namespace GaldaRo
             {
                 new public const string name = "MT_OTA_FILE_READ_RSP";
 
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.FileReadRsp;
+                }
+
                 public class Tx
                 {
                     public OtaCommon.ZclOTA_FileID fileId;
@@ -454,6 +515,11 @@ namespace GaldaRo
             public class NextImgRsp
             {
                 new public const string name = "MT_OTA_NEXT_IMG_RSP";
+
+                public class Parameter
+                {
+                    public const CmdId CmdID = CmdId.NextImgRsp;
+                }
 
                 public class Tx
                 {

@@ -1,5 +1,13 @@
 namespace GaldaRo
 {
+    /// <summary>
+    /// Full type bytes, command type and subsystem together.
+    /// </summary>
+    public enum MtTypes
+    {
+        SREQ_SYS = (int)MtRpc.CmdType.MT_RPC_CMD_SREQ | (int)MtRpc.SysType.MT_RPC_SYS_SYS,
+    }
+
     public class MtRpc
     {
         /// <summary>

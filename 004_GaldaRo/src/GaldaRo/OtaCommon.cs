@@ -45,6 +45,14 @@ namespace GaldaRo
         public const byte OTA_APP_ENDPOINT_IND         = 0x85;
         public const byte OTA_APP_DONGLE_IND           = 0x8A;
 
+        // Status of a next image or file read response
+        public enum OTA_IMG_RSP_STATUS
+        {
+            otaSuccess = ZComDef.ZSuccess,
+            otaAbort = ZComDef.ZOtaAbort,
+            otaNoImageAvailable = ZComDef.ZOtaNoImageAvailable,
+        }
+
         // Invalid message ID
         public const byte OTA_INVALID_ID = 0xFF;
 
@@ -393,26 +401,26 @@ namespace GaldaRo
                 fileId.manufacturer = 0;
                 for (int i = 0; i < 4; i++)
                 {
-                    fileId.manufacturer |= (ushort)((text[index++]) << (3 - i) * 4);
+                    fileId.manufacturer |= (ushort)(Uri.FromHex((char)text[index++]) << (3 - i) * 4);
                     index++;
                 }
-                // Skips the separator between two fields.
-                index++;
+                // Skips the separator between two fields (two bytes, as each character).
+                index += 2;
 
                 // Image type
                 fileId.type = 0;
                 for (int i = 0; i < 4; i++)
                 {
-                    fileId.type |= (ushort)((text[index++]) << (3 - i) * 4);
+                    fileId.type |= (ushort)(Uri.FromHex((char)text[index++]) << (3 - i) * 4);
                     index++;
                 }
-                index++;
+                index += 2;
 
                 // Image version
                 fileId.version = 0;
                 for (int i = 0; i < 8; i++)
                 {
-                    fileId.version |= (uint)((text[index++]) << (7 - i) * 4);
+                    fileId.version |= (uint)(Uri.FromHex((char)text[index++]) << (7 - i) * 4);
                     index++;
                 }
 

@@ -1,5 +1,10 @@
 namespace GaldaRo
 {
+    public enum ZStatusValues
+    {
+        ZSuccess = ZComDef.ZSuccess,
+    }
+
     /// <summary>
     /// Stack-level constants shared by the tool: address modes, storage item IDs and one-byte
     /// status codes. Values are fixed by the device firmware, so renumbering any of them breaks the

@@ -3,11 +3,10 @@ using System.Threading;
 using System.Windows.Forms;
 using TI;
 using GaldaRo;
-using GaldaRo.MtCmds;
-using GaldaRo.MtCmds.Util;
-using GaldaRo.MtCmds.Nlme;
-using GaldaRo.Logging;
-using GaldaRo.MtCmds.OtaApp;
+using static GaldaRo.MtCmds.Util;
+using static GaldaRo.MtCmds.Nlme;
+using static GaldaRo.Logging;
+using static GaldaRo.MtCmds.OtaApp;
 
 namespace OtaServer
 {

@@ -1,5 +1,5 @@
 using System;
-using GaldaRo.ComSelect;
+using static GaldaRo.ComSelect;
 
 namespace OtaServer
 {

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using System.Windows.Forms;
 using GaldaRo;
-using GaldaRo.MtCmds.Nlme.NetDiscConf;
+using static GaldaRo.MtCmds.Nlme.NetDiscConf;
 
 namespace OtaServer
 {

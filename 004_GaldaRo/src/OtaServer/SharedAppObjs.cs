@@ -25,6 +25,65 @@ namespace OtaServer
             Unknown = 3
         }
 
+        // MT command ids by subsystem, with the values Mt.cs and OtaCommon.cs give
+        public enum ZAppMtSysAppCmdIds : byte
+        {
+            MT_APP_MSG = Mt.MT_APP_MSG,
+            MT_APP_USER_TEST = Mt.MT_APP_USER_TEST,
+            OTA_APP_READ_ATTRIBUTE_IND = GaldaRo.OtaCommon.OTA_APP_READ_ATTRIBUTE_IND,
+            OTA_APP_IMAGE_NOTIFY_RSP = GaldaRo.OtaCommon.OTA_APP_IMAGE_NOTIFY_RSP,
+            OTA_APP_DEVICE_IND = GaldaRo.OtaCommon.OTA_APP_DEVICE_IND,
+            OTA_APP_JOIN_IND = GaldaRo.OtaCommon.OTA_APP_JOIN_IND,
+            OTA_APP_ENDPOINT_IND = GaldaRo.OtaCommon.OTA_APP_ENDPOINT_IND,
+            OTA_APP_DONGLE_IND = GaldaRo.OtaCommon.OTA_APP_DONGLE_IND
+        }
+
+        public enum ZAppMtSysAppRetCodes : byte
+        {
+            MT_RPC_SUCCESS = 0
+        }
+
+        /// <summary>
+        /// Subsystem id of MT_UTIL_CALLBACK_SUB_CMD; all ones names every subsystem.
+        /// </summary>
+        public enum CallbackSubCmdId : ushort
+        {
+            MT_UTIL_DISABLE_SUBSCRIBE = 0xFFFF
+        }
+
+        public enum MtSysNwkCmdId : byte
+        {
+            MT_NLME_NETWORK_DISCOVERY_REQ = Mt.MT_NLME_NETWORK_DISCOVERY_REQ,
+            MT_NLME_DATA_CONF = Mt.MT_NLDE_DATA_CONF,
+            MT_NLME_DATA_IND = Mt.MT_NLDE_DATA_IND,
+            MT_NLME_JOIN_IND = Mt.MT_NLME_JOIN_IND,
+            MT_NLME_NETWORK_DISCOVERY_CONF = Mt.MT_NLME_NETWORK_DISCOVERY_CONF
+        }
+
+        public enum MtSysCmdId : byte
+        {
+            MT_SYS_OSAL_NV_READ = Mt.MT_SYS_OSAL_NV_READ,
+            MT_SYS_OSAL_NV_WRITE = Mt.MT_SYS_OSAL_NV_WRITE,
+            MT_SYS_RESET_IND = Mt.MT_SYS_RESET_IND
+        }
+
+        public enum MtSysOtaCmdId : byte
+        {
+            MT_OTA_FILE_READ_REQ = Mt.MT_OTA_FILE_READ_REQ,
+            MT_OTA_NEXT_IMG_REQ = Mt.MT_OTA_NEXT_IMG_REQ,
+            MT_OTA_STATUS_IND = Mt.MT_OTA_STATUS_IND
+        }
+
+        public enum MtSysUtilCmdId : byte
+        {
+            MT_UTIL_CALLBACK_SUB_CMD = Mt.MT_UTIL_CALLBACK_SUB_CMD
+        }
+
+        public enum MtSysDebugCmdId : byte
+        {
+            MT_DEBUG_MSG = Mt.MT_DEBUG_MSG
+        }
+
         // Host applicatin specific shared objects
         public static GaldaRo.SerialMgr serialMgr = new GaldaRo.SerialMgr();
         public static MtOtaMsgs mtOtaMsgs = new MtOtaMsgs();
