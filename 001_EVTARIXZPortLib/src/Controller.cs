@@ -580,10 +580,9 @@ namespace EVTARIX.ZPortLib
             DongleScanner scanner = AddScanner(new PortSettings(connectionName, false));
             // This scan runs on the calling thread and blocks it for up to about 3 s with the
             // default timeout.
+            scanner.Enabled = true;
             scanner.ScanPort();
 
-            // A new scanner starts out disabled, so ScanPort skips the ID check unless it was
-            // enabled before. In that case this returns null.
             if (!scanner.ZPortObj.IsZBBoard)
                 return null;
 

@@ -171,8 +171,8 @@ namespace EVTARIX.ZPortLib
 			{
 				//Get send socket name and then end receive on byte[]
 				name = result.AsyncState.ToString();
-				// Zero bytes means the peer closed; the code still clears the buffer and posts
-				// another receive.
+				// Zero bytes means the peer closed; the socket is then closed, so the next receive
+				// fails and ends the loop through the error handler.
 				receivedByteCount = ((Socket)socketList[name]).EndReceive(result);
 
 				//If no bytes are read, the socket is closed...
@@ -203,6 +203,10 @@ namespace EVTARIX.ZPortLib
 						        // slows the receive loop.
 						        Thread.Sleep(READ_WAIT_INTERVAL);
 					}
+				}
+				else
+				{
+					((Socket)socketList[name]).Close();
 				}
 				//Set recbyte[] = "0"
 				Array.Clear(((byte[])inBuffers[name]),0,BUFFER_SIZE);
@@ -441,6 +445,31 @@ namespace EVTARIX.ZPortLib
 					// Keeps the stream's finalizer from running on a port that has already gone,
 					// which could raise an exception on the finalizer thread.
 					GC.SuppressFinalize(((SerialPort)portHandleList[portName]).BaseStream);
+					// Mono's SerialPort never raises DataReceived, so there a reader thread raises it
+					// for as long as this opening of the port lasts.
+					if (Type.GetType("Mono.Runtime") != null)
+					{
+						SerialPort port = (SerialPort)portHandleList[portName];
+						Stream stream = port.BaseStream;
+						Thread reader = new Thread(delegate()
+						{
+							try
+							{
+								while (port.IsOpen && port.BaseStream == stream)
+								{
+									if (port.BytesToRead > 0)
+										OnEventDataReceived(port, null);
+									else
+										Thread.Sleep(10);
+								}
+							}
+							catch
+							{
+							}
+						});
+						reader.IsBackground = true;
+						reader.Start();
+					}
 					return true;
 				}
 			}

@@ -1121,7 +1121,7 @@ namespace EVTARIX.ZPortLib
 			// Allow a program to send a command to reset (regardless the state
 			// is resetting or not).  Everything else needs to make sure that
 			// the resetting state is done first.
-			if( resetting == true )
+			if( resetting == true && reqObj.GetType().ToString().EndsWith( "SYS_RESET" ) == false )
 			{
 				// Check if reset timed out without getting any response
 				DateTime current = DateTime.Now;
