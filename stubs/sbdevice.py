@@ -125,5 +125,5 @@ while True:
             fcs = 0
             for b in frame[:-1]:
                 fcs ^= b
-            if fcs == frame[-1]:
+            if fcs == frame[-1] and frame[1] == 0x4D:  # SYS_BOOT requests only
                 handle(frame[2], frame[3:-1])

@@ -12,7 +12,7 @@ namespace SerialBootTool
         {
             Text = "About " + title;
             FormBorderStyle = FormBorderStyle.FixedDialog;
-            StartPosition = FormStartPosition.CenterParent;
+            StartPosition = FormStartPosition.CenterScreen;
             MaximizeBox = false;
             MinimizeBox = false;
             ClientSize = new Size(260, 90);
