@@ -37,8 +37,8 @@ namespace Tests
         public void Dispose()
         {
             try { dongle?.Kill(); } catch { }
-            try { socat.Kill(); } catch { }
-            try { Directory.Delete(dir, true); } catch { }
+            try { socat.Kill(); socat.WaitForExit(2000); } catch { }
+            try { Directory.Delete(dir, true); File.Delete(portApp); File.Delete(portDev); } catch { }
         }
 
         void Config(string from, string to)
