@@ -142,6 +142,9 @@ namespace Tests
         public void SerialMgrDeliversBytesFromAPtyPair()
         {
             string app = "/tmp/ttyGaldaRoA", dev = "/tmp/ttyGaldaRoB";
+            // A killed socat leaves its links behind.
+            File.Delete(app);
+            File.Delete(dev);
             Process socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + app + " pty,raw,echo=0,link=" + dev) { UseShellExecute = false });
             SerialMgr serialMgr = new SerialMgr();
             try
@@ -192,6 +195,8 @@ namespace Tests
                 serialMgr.ClosePort();
                 socat.Kill();
                 socat.WaitForExit(2000);
+                File.Delete(app);
+                File.Delete(dev);
             }
         }
     }
