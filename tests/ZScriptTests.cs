@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The ZPI device stand-in (stubs/zpidevice.py) behind a socat pty pair linked as /dev/ttyUSBzs[pid], and a
+    /// folder beside the tests holding the example's ping.zjs and Local.xml and a Global.xml naming that link.
+    /// Run starts the ZScript example program there, as the README does.
+    /// </summary>
+    public sealed class ZScriptRig : IDisposable
+    {
+        readonly List<Process> procs = new List<Process>();
+        public readonly string Name = "zscript" + Process.GetCurrentProcess().Id, Dir;
+        readonly string link, dev;
+
+        public ZScriptRig()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs/zpidevice.py")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            Dir = Path.GetFullPath(Name);
+            Directory.CreateDirectory(Dir);
+            link = "/dev/ttyUSBzs" + Process.GetCurrentProcess().Id;
+            dev = "/tmp/" + Name + "dev";
+            Start("socat", "pty,raw,echo=0,link=" + link + " pty,raw,echo=0,link=" + dev);
+            for (int i = 0; i < 50 && !(File.Exists(link) && File.Exists(dev)); i++)
+                Thread.Sleep(100);
+            Start("python3", Path.Combine(root, "stubs/zpidevice.py") + " --serial " + dev);
+
+            foreach (string f in new[] { "ping.zjs", "Local.xml" })
+                File.Copy(Path.Combine(root, "003_EVTARIXZScript/example", f), Path.Combine(Dir, f), true);
+            File.WriteAllText(Path.Combine(Dir, "Global.xml"), File.ReadAllText(Path.Combine(root, "003_EVTARIXZScript/example/Global.xml"))
+                .Replace("/dev/ttyUSBzs", link).Replace("<Timeout>5<", "<Timeout>2<"));
+        }
+
+        Process Start(string file, string args)
+        {
+            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Dir });
+            procs.Add(p);
+            return p;
+        }
+
+        /// <summary>
+        /// Writes the given files into the folder, runs the example with args and returns its output. When a line
+        /// of output equals waitFor, the line send is written to its standard input.
+        /// </summary>
+        public string Run(string args, string waitFor = null, string send = null, params string[] files)
+        {
+            for (int i = 0; i + 1 < files.Length; i += 2)
+                File.WriteAllText(Path.Combine(Dir, files[i]), files[i + 1]);
+            ProcessStartInfo si = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ZScriptExample.exe") + " " + args)
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Dir };
+            si.EnvironmentVariables["MONO_IOMAP"] = "all";
+            StringBuilder output = new StringBuilder();
+            using (Process p = Process.Start(si))
+            {
+                p.OutputDataReceived += (s, e) =>
+                {
+                    if (e.Data == null) return;
+                    lock (output) output.AppendLine(e.Data);
+                    if (e.Data == waitFor)
+                        try { p.StandardInput.WriteLine(send); } catch (IOException) { }
+                };
+                p.BeginOutputReadLine();
+                if (!p.WaitForExit(30000)) { p.Kill(); Assert.Fail("example did not end: " + output); }
+                p.WaitForExit();
+            }
+            return output.ToString();
+        }
+
+        public void Dispose()
+        {
+            procs.Reverse();
+            foreach (Process p in procs)
+                try { p.Kill(); p.WaitForExit(5000); } catch { }
+            // A killed socat leaves its links behind.
+            File.Delete(link);
+            File.Delete(dev);
+            Directory.Delete(Dir, true);
+        }
+    }
+
+    public class ZScriptTests : IClassFixture<ZScriptRig>
+    {
+        readonly ZScriptRig rig;
+
+        public ZScriptTests(ZScriptRig rig) { this.rig = rig; }
+
+        [Fact]
+        public void PingScriptPassesAndCompleteFalseFails()
+        {
+            string output = rig.Run("ping.zjs");
+            Assert.Contains("TEST_RESULT: PASSED", output);
+            // PingCount in Local.xml, read with GetCfgVal, is 2.
+            Assert.Equal(2, output.Split(new[] { "DEV1: SYS_PING_RESPONSE, capabilities 0x179" }, StringSplitOptions.None).Length - 1);
+
+            output = rig.Run("fail.zjs", null, null, "fail.zjs",
+                "ZEngine.add_OnMessageZPI2(function (d, id, msg) { if (id == EVTARIX.ZPI2.MESSAGE_ID.SYS_PING_RESPONSE) ZEngine.Complete(false); });\n" +
+                "ZEngine.Send('DEV1', new EVTARIX.ZPI2.SYS_PING());\n");
+            Assert.Contains("TEST_RESULT: FAILED", output);
+        }
+
+        [Fact]
+        public void ErrorsNameTheFileAndLine()
+        {
+            string output = rig.Run("syntax.zjs", null, null, "syntax.zjs", "var a = 1;\nvar b = ;\n");
+            Assert.Contains("TEST_RESULT: COMPILE_TIME_ERROR", output);
+            Assert.Contains("syntax.zjs\nLine: 2\nSource: var b = ;", output);
+
+            output = rig.Run("main.zjs", null, null, "inc.zjs", "// helper\nfunction helper() {\n  return missing.value;\n}\n",
+                "main.zjs", "var a = 1;\ninclude \"inc.zjs\";\nhelper();\n");
+            Assert.Contains("TEST_RESULT: RUNTIME_ERROR", output);
+            Assert.Contains("Error: missing is not defined", output);
+            Assert.Contains("inc.zjs\nLine: 3\nSource:   return missing.value;", output);
+        }
+
+        [Fact]
+        public void GenerateScriptMergesTheIncludedFiles()
+        {
+            File.WriteAllText(Path.Combine(rig.Dir, "a.zjs"), "var a = 1;\ninclude \"b.zjs\";\nZEngine.Complete(a == 2);\n");
+            File.WriteAllText(Path.Combine(rig.Dir, "b.zjs"), "// b\na = 2;");
+            Assert.True(new EVTARIX.ZScript.ZScript().GenerateScript(rig.Name + "\\a.zjs", rig.Name + "\\merged.zjs"));
+            Assert.Equal("var a = 1;\n// b\na = 2;\nZEngine.Complete(a == 2);\n", File.ReadAllText(Path.Combine(rig.Dir, "merged.zjs")));
+        }
+
+        [Fact]
+        public void PauseResumeTerminateAndTimeout()
+        {
+            string output = rig.Run("pause.zjs", "paused", "resume", "pause.zjs", "ZEngine.Pause();\nZEngine.Complete(true);\n");
+            Assert.Contains("TEST_RESULT: PASSED", output);
+
+            output = rig.Run("wait.zjs", "trace: waiting", "terminate", "wait.zjs", "ZEngine.WriteLog('waiting');\n");
+            Assert.Contains("TEST_RESULT: USER_ABORTED", output);
+
+            Assert.Contains("TEST_RESULT: TIMEOUT", rig.Run("wait.zjs"));
+        }
+
+        [Fact]
+        public void MissingAndMalformedGlobalConfigs()
+        {
+            Assert.Contains("TEST_RESULT: PREREQUISITE_ERROR", rig.Run("ping.zjs missing.xml"));
+            string output = rig.Run("ping.zjs bad.xml", null, null, "bad.xml", "<GlobalConfig><Timeout>1</Timeout>");
+            Assert.Contains("TEST_RESULT: READ_CONFIG_ERROR", output);
+        }
+
+        [Fact]
+        public void OtherScriptsGoToTheVbStandIn()
+        {
+            string output = rig.Run("test.vbs", null, null, "test.vbs", "Sub Main\nEnd Sub\n");
+            Assert.Contains("TEST_RESULT: COMPILE_TIME_ERROR", output);
+            Assert.Contains("VB scripts cannot be compiled here", output);
+        }
+    }
+}
