@@ -929,8 +929,8 @@ namespace EVTARIX.ZPortLib
 			{
 				hbThread = new Thread( new ThreadStart( Heartbeats ) );
 				HBCmdSentCnt = 0;
-				hbThread.Start();
 				isRunning = true;
+				hbThread.Start();
 				hbThread.Name = Name + " Heartbeats";
 			}
 		}
@@ -1061,7 +1061,8 @@ namespace EVTARIX.ZPortLib
 				expectedRspCmdID = DUMMY_CMD_ID;
 			}
 
-			// send the command
+			// send the command (the response may clear expectedRspCmdID before SendMsg returns)
+			bool rspExpected = expectedRspCmdID != DUMMY_CMD_ID;
 			SEND_ERROR_CODE status = SendMsg( reqObj );
 
 			Response rsp = new Response( null, status );
@@ -1069,7 +1070,7 @@ namespace EVTARIX.ZPortLib
 			if( rsp.ErrorCode == SEND_ERROR_CODE.NO_ERROR )
 			{
 				// ... check if there was a expected response
-				if( expectedRspCmdID != DUMMY_CMD_ID )
+				if( rspExpected )
 				{
 					// wait for max response time
 					while( ( DateTime.Now.Subtract(startTime).TotalMilliseconds < timeout ) && ( expectedRspCmdID != DUMMY_CMD_ID ) ) { }
