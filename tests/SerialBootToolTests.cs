@@ -181,6 +181,34 @@ namespace Tests
             Assert.Equal(expected, c.encryptData.Cast<byte>());
         }
 
+        // Calls a handler of the form on its own thread, as a click does.
+        void Click(string handler)
+        {
+            MethodInfo click = typeof(Sbt).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance);
+            fx.Form.Invoke(new Action(() => click.Invoke(fx.Form, new object[] { null, EventArgs.Empty })));
+        }
+
+        static bool Until(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++) Thread.Sleep(50);
+            return condition();
+        }
+
+        [Fact]
+        public void LoadImageButtonHandsNoResetVectorVerifyToTheVerify()
+        {
+            StartDevice("--rev 0 --corrupt 1");
+            Type settings = typeof(Sbt).Assembly.GetType("SerialBootTool.Properties.Settings");
+            settings.GetProperty("ImageFile_FileName").SetValue(settings.GetProperty("Default").GetValue(null), Path.Combine(fx.Dir, "image.bin"));
+            CheckBox noResetVectorVerify = (CheckBox)typeof(Sbt).GetField("cbNoResetVectorVerify", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx.Form);
+            fx.Form.Invoke(new Action(() => noResetVectorVerify.Checked = true));
+            Click("btnLoadImage_Click");
+            // The corrupted byte lies in the reset vector, which verify then skips.
+            Assert.True(Until(() => SharedAppObjs.sbControl.state == SbControl.ServerState.Idle && !SharedAppObjs.serialMgr.IsPortOpen()));
+            Assert.Equal(SbControl.Result.Success, SharedAppObjs.sbControl.result);
+            fx.Form.Invoke(new Action(() => noResetVectorVerify.Checked = false));
+        }
+
         [Theory]
         [InlineData(DeviceFamilySelect.DeviceFamily.RF4CE, "TGT_BOOTLOAD 1")]
         [InlineData(DeviceFamilySelect.DeviceFamily.BLE, "FORCE_BOOT 1")]
@@ -188,10 +216,8 @@ namespace Tests
         {
             StartDevice("");
             SharedAppObjs.deviceFamily = family;
-            MethodInfo click = typeof(Sbt).GetMethod("tsmiInvalidateImage_Click", BindingFlags.NonPublic | BindingFlags.Instance);
-            fx.Form.Invoke(new Action(() => click.Invoke(fx.Form, new object[] { null, EventArgs.Empty })));
-            for (int i = 0; i < 40 && !deviceLines.Contains(frame); i++) Thread.Sleep(50);
-            Assert.Contains(frame, deviceLines);
+            Click("tsmiInvalidateImage_Click");
+            Assert.True(Until(() => deviceLines.Contains(frame)));
             Assert.False(SharedAppObjs.serialMgr.IsPortOpen());
         }
 
