@@ -10,13 +10,13 @@ namespace Tests
 {
     /// <summary>
     /// The ZPI device stand-in (stubs/zpidevice.py) behind a socat pty pair linked as /dev/ttyUSBzs[pid], and a
-    /// folder beside the tests holding the example's ping.zjs and Local.xml and a Global.xml naming that link.
+    /// temporary folder holding the example's ping.zjs and Local.xml and a Global.xml naming that link.
     /// Run starts the ZScript example program there, as the README does.
     /// </summary>
     public sealed class ZScriptRig : IDisposable
     {
         readonly List<Process> procs = new List<Process>();
-        public readonly string Name = "zscript" + Process.GetCurrentProcess().Id, Dir;
+        public readonly string Dir = Path.Combine(Path.GetTempPath(), "zscript" + Process.GetCurrentProcess().Id);
         readonly string link, dev;
 
         public ZScriptRig()
@@ -24,10 +24,9 @@ namespace Tests
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs/zpidevice.py")))
                 root = Path.GetDirectoryName(root.TrimEnd('/'));
-            Dir = Path.GetFullPath(Name);
             Directory.CreateDirectory(Dir);
             link = "/dev/ttyUSBzs" + Process.GetCurrentProcess().Id;
-            dev = "/tmp/" + Name + "dev";
+            dev = "/tmp/ttyUSBzs" + Process.GetCurrentProcess().Id + "dev";
             Start("socat", "pty,raw,echo=0,link=" + link + " pty,raw,echo=0,link=" + dev);
             for (int i = 0; i < 50 && !(File.Exists(link) && File.Exists(dev)); i++)
                 Thread.Sleep(100);
@@ -41,7 +40,8 @@ namespace Tests
 
         Process Start(string file, string args)
         {
-            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardInput = true, WorkingDirectory = Dir });
+            Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = Dir });
+            p.BeginOutputReadLine();
             procs.Add(p);
             return p;
         }
@@ -123,9 +123,8 @@ namespace Tests
         [Fact]
         public void GenerateScriptMergesTheIncludedFiles()
         {
-            File.WriteAllText(Path.Combine(rig.Dir, "a.zjs"), "var a = 1;\ninclude \"b.zjs\";\nZEngine.Complete(a == 2);\n");
-            File.WriteAllText(Path.Combine(rig.Dir, "b.zjs"), "// b\na = 2;");
-            Assert.True(new EVTARIX.ZScript.ZScript().GenerateScript(rig.Name + "\\a.zjs", rig.Name + "\\merged.zjs"));
+            Assert.Contains("merged into merged.zjs", rig.Run("--merge a.zjs merged.zjs", null, null,
+                "a.zjs", "var a = 1;\ninclude \"b.zjs\";\nZEngine.Complete(a == 2);\n", "b.zjs", "// b\na = 2;"));
             Assert.Equal("var a = 1;\n// b\na = 2;\nZEngine.Complete(a == 2);\n", File.ReadAllText(Path.Combine(rig.Dir, "merged.zjs")));
         }
 

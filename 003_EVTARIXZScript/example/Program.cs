@@ -6,6 +6,7 @@ namespace ZScriptExample
     static class Program
     {
         // ZScriptExample SCRIPT [GLOBAL_CONFIG [LOCAL_CONFIG [CONFIG_ID]]]
+        // ZScriptExample --merge SCRIPT OUT
         // Runs a test script against the devices of the global config and prints the script's trace
         // messages and its result. Names are relative to the working directory, with "\" between
         // folders; run under MONO_IOMAP=all. While it runs, the lines "pause", "resume" and
@@ -14,11 +15,19 @@ namespace ZScriptExample
         {
             if (args.Length == 0)
             {
-                Console.WriteLine("usage: ZScriptExample SCRIPT [GLOBAL_CONFIG [LOCAL_CONFIG [CONFIG_ID]]]");
+                Console.WriteLine("usage: ZScriptExample SCRIPT [GLOBAL_CONFIG [LOCAL_CONFIG [CONFIG_ID]]] | --merge SCRIPT OUT");
                 return 1;
             }
 
             EVTARIX.ZScript.ZScript zs = new EVTARIX.ZScript.ZScript();
+            if (args[0] == "--merge" && args.Length == 3)
+            {
+                // Writes SCRIPT with its included files merged in, as it is compiled.
+                bool merged = zs.GenerateScript(args[1], args[2]);
+                Console.WriteLine(merged ? "merged into " + args[2] : "nothing merged");
+                return merged ? 0 : 1;
+            }
+
             zs.OnTraceMessage += delegate(string msg) { Console.WriteLine("trace: " + msg); };
             zs.OnScriptPaused += delegate { Console.WriteLine("paused"); };
 
