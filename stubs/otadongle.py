@@ -2,10 +2,14 @@
 # Stand-in for OtaServer's ZigBee dongle (MT over a serial line) with one OTA client behind it, on the far end of a socat pty pair.
 """The dongle is a router. Until the server sends its first frame it reports itself (OTA_APP_DONGLE_IND)
 once a second. It answers UTIL_CALLBACK_SUB_CMD, NLME_NETWORK_DISCOVERY_REQ (with the --pan networks
-whose channel is in the mask) and OTA_APP_JOIN_REQ (joins a listed PAN and reports it). The client
+whose channel is in the mask), OTA_APP_JOIN_REQ (joins a listed PAN: join and dongle indications),
+OTA_APP_LEAVE_REQ (leaves: reset and dongle indications), OTA_APP_DISCOVERY_REQ (on a PAN: device and
+endpoint indications for the client), OTA_APP_READ_ATTRIBUTE_REQ to the client (one indication per
+attribute, values from its command line and download) and SYS_OSAL_NV_READ/WRITE of the block request
+delay (NV 0x0098, 2 bytes, first --delay), which is also the client's wait between blocks. The client
 answers an image notify addressed to it (or broadcast) with MT_OTA_NEXT_IMG_REQ for its own
 manufacturer, image type and version, reads the image with MT_OTA_FILE_READ_REQ blocks (--block bytes,
---delay ms apart), writes what it received to --out, then sends MT_OTA_STATUS_IND (status 0 when the
+block request delay ms apart), writes what it received to --out, then sends MT_OTA_STATUS_IND (status 0 when the
 OTA header's magic number, image size, manufacturer and type match what it received, else 0x96).
 Prints one line per frame received.
 Usage: otadongle.py PORT --manufacturer M --image-type T --version V --out FILE
@@ -29,6 +33,8 @@ OTA_EP, CLIENT_EP, DONGLE_ADDR = 0x14, 0x08, 0x0001
 STATE_INIT, STATE_ROUTER, TYPE_ROUTER = 1, 7, 1
 dongle = {'pan': 0xFFFE, 'channel': 0, 'state': STATE_INIT}
 dl = {}          # the client's download: fileId bytes, size, received data
+NV_BLOCK_REQ_DELAY = 0x0098
+nv = {NV_BLOCK_REQ_DELAY: bytearray(struct.pack('<H', o.delay))}
 fd = os.open(o.port, os.O_RDWR | os.O_NOCTTY | os.O_NONBLOCK)
 
 
@@ -66,6 +72,14 @@ def finish():
     send(0x4A, 0x82, struct.pack('<HHBBB', dongle['pan'], o.client, 0, status, 0))
 
 
+def attributes():   # OTA cluster attribute id: (ZCL data type, value)
+    ver = struct.unpack_from('<I', dl['fid'], 4)[0] if 'data' in dl else 0xFFFFFFFF
+    return {0x0001: (0x23, struct.pack('<I', len(dl.get('data', b'')))), 0x0002: (0x23, struct.pack('<I', o.version)),
+            0x0003: (0x21, struct.pack('<H', 2)), 0x0004: (0x23, struct.pack('<I', ver)),
+            0x0006: (0x30, bytes([1 if 'data' in dl else 0])), 0x0007: (0x21, struct.pack('<H', o.manufacturer)),
+            0x0008: (0x21, struct.pack('<H', o.image_type)), 0x0009: (0x21, bytes(nv[NV_BLOCK_REQ_DELAY]))}
+
+
 def skip_addr(data, i):   # afAddrType: mode, address (2 or 8 bytes), endpoint, pan
     return i + 1 + (8 if data[i] == 3 else 2 if data[i] == 2 else 0) + 3
 
@@ -85,7 +99,31 @@ def handle(typ, cmd, data):
         pan, ch = struct.unpack_from('<HB', data, 2)
         if (pan, ch) in pans:
             dongle.update(pan=pan, channel=ch, state=STATE_ROUTER)
+            send(0x49, 0x00, struct.pack('<BBH', OTA_EP, 0x83, pan))
         dongle_ind()
+    elif sub == 0x09 and cmd == 0x04 and data[:2] == bytes([OTA_EP, 0x04]):   # OTA_APP_LEAVE_REQ
+        dongle.update(pan=0xFFFE, channel=0, state=STATE_INIT)
+        send(0x41, 0x80, bytes([0, 2, 0, 2, 0, 0]))        # SYS_RESET_IND, then it reports itself
+        dongle_ind()
+    elif sub == 0x09 and cmd == 0x02 and data[:2] == bytes([OTA_EP, 0x02]) and dongle['pan'] != 0xFFFE:   # DISCOVERY
+        send(0x49, 0x00, struct.pack('<BBHH', OTA_EP, 0x82, dongle['pan'], o.client))
+        send(0x49, 0x00, struct.pack('<BBHHB', OTA_EP, 0x85, dongle['pan'], o.client, CLIENT_EP))
+    elif sub == 0x09 and cmd == 0x00 and data[:2] == bytes([OTA_EP, 0x00]):   # OTA_APP_READ_ATTRIBUTE_REQ
+        dst, ep, cluster, n = struct.unpack_from('<HBHB', data, 2)
+        if dst == o.client and ep == CLIENT_EP:
+            for attr in struct.unpack_from('<%dH' % n, data, 8):
+                dtype, value = attributes().get(attr, (0x00, b''))
+                send(0x49, 0x00, struct.pack('<BBHHHHBBB', OTA_EP, 0x80, dongle['pan'], cluster, o.client, attr,
+                                             0x00 if value else 0x86, dtype, len(value)) + value)
+    elif typ == 0x21 and cmd in (0x08, 0x09):              # SYS_OSAL_NV_READ / WRITE
+        item, offset = struct.unpack_from('<HB', data, 0)
+        if item not in nv:
+            send(0x61, cmd, b'\x01\x00' if cmd == 0x08 else b'\x01')
+        elif cmd == 0x08:
+            send(0x61, cmd, bytes([0, len(nv[item]) - offset]) + bytes(nv[item][offset:]))
+        else:
+            nv[item][offset:offset + data[3]] = data[4:4 + data[3]]
+            send(0x61, cmd, b'\x00')
     elif sub == 0x09 and cmd == 0x01 and data[:2] == bytes([OTA_EP, 0x01]):   # OTA_APP_IMAGE_NOTIFY_REQ
         dst, ep, ptype, jitter, manuf, itype, ver = struct.unpack_from('<HBBBHHI', data, 2)
         if (dst in (o.client, 0xFFFC, 0xFFFD, 0xFFFE, 0xFFFF) and ep in (CLIENT_EP, 0xFF)
@@ -109,7 +147,7 @@ def handle(typ, cmd, data):
             return
         dl['data'] += data[i + 6:i + 6 + n]
         if len(dl['data']) < dl['size']:
-            time.sleep(o.delay / 1000.0)
+            time.sleep(struct.unpack('<H', nv[NV_BLOCK_REQ_DELAY][:2])[0] / 1000.0)
             read_next()
         else:
             finish()

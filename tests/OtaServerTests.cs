@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using GaldaRo;
 using Xunit;
 
@@ -47,7 +51,7 @@ namespace Tests
             File.WriteAllText(Path.Combine(dir, "OtaServerConfig.xml"), xml.Replace(from, to));
         }
 
-        static byte[] Image(ushort manufacturer, ushort type, uint version, int length)
+        internal static byte[] Image(ushort manufacturer, ushort type, uint version, int length)
         {
             byte[] image = Enumerable.Range(0, 56 + length).Select(i => (byte)(i * 13 + version)).ToArray();
             OtaCommon.OtaImageHeader header = new OtaCommon.OtaImageHeader
@@ -189,6 +193,199 @@ namespace Tests
             Assert.True(otaCommon.OtaSplitFileName("1A2B-00CD-0102030F.zigbee", ref fileId));
             Assert.Equal(new OtaCommon.ZclOTA_FileID { manufacturer = 0x1A2B, type = 0x00CD, version = 0x0102030F }, fileId);
             Assert.False(otaCommon.OtaSplitFileName("1234-0005-0010", ref fileId));
+        }
+    }
+
+    // One OtaServer window (its message loop on a thread of its own) on a socat pty pair, with the
+    // dongle stand-in on the far end (PANs 2B00 and 1A62, block request delay 20 ms). The window
+    // becomes SharedObjects.mainWin, the owner of every message box, so its tests run alone.
+    [CollectionDefinition("OtaServerWindow", DisableParallelization = true)]
+    public class OtaServerWindowCollection { }
+
+    public class OtaServerWindowFixture : IDisposable
+    {
+        public OtaServer.OtaServer Window;
+        public readonly string Dir;
+        public readonly ConcurrentQueue<string> DongleLines = new ConcurrentQueue<string>(), Boxes = new ConcurrentQueue<string>();
+        readonly string portApp, portDev;
+        readonly Process socat, dongle;
+
+        public OtaServerWindowFixture()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "stubs/otadongle.py"))) root = Path.GetDirectoryName(root);
+            string id = "W" + Process.GetCurrentProcess().Id;
+            Dir = Path.Combine(Path.GetTempPath(), "otaserver" + id);
+            Directory.CreateDirectory(Dir);
+            portApp = "/tmp/ttyOta" + id + "A";
+            portDev = "/tmp/ttyOta" + id + "B";
+            socat = Process.Start("socat", "pty,raw,echo=0,link=" + portApp + " pty,raw,echo=0,link=" + portDev);
+            for (int i = 0; i < 50 && !File.Exists(portDev); i++) Thread.Sleep(100);
+            dongle = new Process { StartInfo = new ProcessStartInfo("python3", Path.Combine(root, "stubs/otadongle.py") + " " + portDev +
+                " --manufacturer 0x1234 --image-type 0x0005 --version 1 --delay 20 --pan 2B00:15 --pan 1A62:11 --out " + Path.Combine(Dir, "client.bin"))
+                { UseShellExecute = false, RedirectStandardOutput = true } };
+            dongle.OutputDataReceived += (s, e) => { if (e.Data != null) DongleLines.Enqueue(e.Data); };
+            dongle.Start();
+            dongle.BeginOutputReadLine();
+
+            // The window reads its config beside its assembly, which the test run may have copied elsewhere.
+            string config = Path.Combine(Path.GetDirectoryName(typeof(OtaServer.OtaServer).Assembly.Location), OtaServer.OtaServer.ConfigFileName);
+            if (!File.Exists(config)) File.Copy(OtaServer.OtaServer.ConfigFileName, config);
+            ManualResetEvent shown = new ManualResetEvent(false);
+            Thread ui = new Thread(() =>
+            {
+                Window = new OtaServer.OtaServer(new CmdLineArgs());
+                // Closes each message box shown on this thread, noting its caption, so no thread waits for a user.
+                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
+                closer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && !f.InvokeRequired).ToArray())
+                    {
+                        Boxes.Enqueue(f.Text);
+                        f.Close();
+                    }
+                };
+                closer.Start();
+                Window.Shown += (s, e) => shown.Set();
+                Application.Run(Window);
+            });
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.IsBackground = true;
+            ui.Start();
+            Assert.True(shown.WaitOne(20000));
+            OtaServer.SharedAppObjs.serialMgr.SetPortSettings(new SerialMgr.PortSettings { portName = portApp, baudRate = 115200, flowOfControl = Handshake.None, parity = Parity.None, stopBits = StopBits.One, dataBits = 8 });
+            Assert.True(Window.OpenClose_SerialPort());
+        }
+
+        // The window stays open (closing it ends the program's shared state); its port and threads stop.
+        public void Dispose()
+        {
+            try { dongle.Kill(); } catch { }
+            try { socat.Kill(); socat.WaitForExit(2000); } catch { }
+            OtaServer.SharedAppObjs.serialMgr.ClosePort();
+            OtaServer.SharedAppObjs.ioThreadMgr.ExitThreads();
+            try { Directory.Delete(Dir, true); File.Delete(portApp); File.Delete(portDev); } catch { }
+        }
+    }
+
+    // Each job presses the window's buttons, as a user does, against the dongle stand-in.
+    [Collection("OtaServerWindow")]
+    public class OtaServerWindowTests : IClassFixture<OtaServerWindowFixture>
+    {
+        readonly OtaServerWindowFixture fx;
+        const string Pan = "Pan 0x1A62", Client = "Node 0x796F", Endpoint = "Endpoint 0x08";
+
+        public OtaServerWindowTests(OtaServerWindowFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        T Do<T>(Func<T> f) => (T)fx.Window.Invoke(f);
+
+        static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+
+        void Click(Control root, string text) => Do(() => { All(root).OfType<Button>().First(b => b.Text == text).PerformClick(); return 0; });
+
+        bool Until(Func<bool> done, int seconds = 10)
+        {
+            for (int i = 0; i < seconds * 10; i++, Thread.Sleep(100))
+                if (Do(done)) return true;
+            return false;
+        }
+
+        // The tree node at the path (each text the start of a node's text), or null
+        TreeNode Node(params string[] path)
+        {
+            TreeNode node = null;
+            foreach (string text in path)
+                if ((node = (node?.Nodes ?? All(fx.Window).OfType<TreeView>().First().Nodes).Cast<TreeNode>().FirstOrDefault(n => n.Text.StartsWith(text))) == null) break;
+            return node;
+        }
+
+        void Select(params string[] path)
+        {
+            Assert.True(Until(() => Node(path) != null));
+            Do(() => Node(path).TreeView.SelectedNode = Node(path));
+        }
+
+        void ScanAndJoin()
+        {
+            Click(fx.Window, "Scan");
+            Assert.True(Until(() => Node("Pan 0x2B00 - Channel 15") != null && Node("Pan 0x1A62 - Channel 11") != null));
+            if (fx.Window.GetCurrentPanId() == 0x1A62) return;
+            Select(Pan);
+            Click(fx.Window, "Join");
+            Assert.True(Until(() => fx.Window.GetCurrentPanId() == 0x1A62 && fx.Window.GetDeviceState() == OtaServer.ZDApp.DeviceState.Router));
+        }
+
+        void Discover()
+        {
+            ScanAndJoin();
+            Click(fx.Window, "Discover");
+            Assert.True(Until(() => Node(Pan, Client, Endpoint) != null));
+        }
+
+        [Fact]
+        public void ScanShowsThePansJoinJoinsTheSelectedAndLeaveLeaves()
+        {
+            ScanAndJoin();
+            Click(fx.Window, "Leave");
+            Assert.True(Until(() => fx.Window.GetCurrentPanId() == 0xFFFE && fx.Window.GetDeviceState() == OtaServer.ZDApp.DeviceState.Init));
+        }
+
+        [Fact]
+        public void DiscoverShowsTheClientAndItsEndpoint()
+        {
+            Discover();
+        }
+
+        [Fact]
+        public void ReadAttributesShowsTheClientsValuesWithTheirNames()
+        {
+            Discover();
+            Select(Pan, Client, Endpoint);
+            Click(fx.Window, "Read Attributes");
+            Assert.True(Until(() => Node(Pan, Client, Endpoint).Nodes.Count == 11));
+            string[] values = Do(() => Node(Pan, Client, Endpoint).Nodes.Cast<TreeNode>().Select(n => n.Text).ToArray());
+            Assert.Contains("File Version = 0x00000001", values);
+            Assert.Contains("Manufacturer Id = 0x1234", values);
+            Assert.Contains("Image Type Id = 0x0005", values);
+            Assert.Contains("Image Stamp - Unsupported Attribute", values);
+        }
+
+        [Fact]
+        public void ImageNotifyStartsADownloadOfTheImage()
+        {
+            Discover();
+            byte[] image = OtaServerTests.Image(0x1234, 0x0005, 2, 600);
+            string client = Path.Combine(fx.Dir, "client.bin");
+            fx.Window.consoleArgs.imageFullPathFilename = Path.Combine(fx.Dir, "image.zigbee");
+            File.WriteAllBytes(fx.Window.consoleArgs.imageFullPathFilename, image);
+            Select(Pan, Client);
+            Click(fx.Window, "Image Notify");
+            Assert.True(Until(() => File.Exists(client) && File.ReadAllBytes(client).SequenceEqual(image), 30));
+            Assert.Contains("download complete: 656 bytes, status 0x00", fx.DongleLines);
+        }
+
+        [Fact]
+        public void BlockRequestDelayReadsWritesAndRefusesAnEmptyField()
+        {
+            fx.Window.BeginInvoke(new MethodInvoker(() => Click(fx.Window, "Block Request Delay")));
+            OtaServer.BlockRequestDelay dialog = null;
+            Assert.True(Until(() => (dialog = Application.OpenForms.OfType<OtaServer.BlockRequestDelay>().FirstOrDefault()) != null));
+            TextBox delay = Do(() => All(dialog).OfType<TextBox>().First());
+            Assert.True(Until(() => delay.Text == "20"));
+            Do(() => delay.Text = " ");
+            Click(dialog, "Write");
+            Assert.True(Until(() => fx.Boxes.Any(box => box.Contains("BlockRequestDelay"))));
+            Do(() => delay.Text = "250");
+            Click(dialog, "Write");
+            Assert.True(Until(() => All(dialog).OfType<Label>().Any(l => l.Text == "Written")));
+            Do(() => delay.Text = "");
+            Click(dialog, "Read");
+            Assert.True(Until(() => delay.Text == "250"));
+            Assert.Single(fx.DongleLines, line => line.StartsWith("rx 21 09"));
+            Do(() => { dialog.Close(); return 0; });
         }
     }
 }

@@ -35,7 +35,9 @@ namespace OtaServer
     public delegate bool GetNextImageDelegate(MtCmds.Ota.NextImgReq.Rx nextImgReqRx, out OtaCommon.ZclOTA_FileID fileId, out bool moreToCome);
 
     /// <summary>
-    /// The server's main window: the dongle's port, the PANs it found and a status line. Given
+    /// The server's main window: the dongle's port, its requests (scan, join, leave, discover
+    /// devices, read attributes, image notify, block request delay), a tree of the PANs, devices,
+    /// endpoints and attribute values the dongle reported, and a status line. Given
     /// command-line options it runs one scripted update (CommandLineThread) and closes with its
     /// result as the exit code.
     /// </summary>
@@ -43,6 +45,8 @@ namespace OtaServer
     {
         #region Declarations
         private const string moduleName = "OtaServer";
+        // ZCL OTA upgrade cluster, whose attributes Read Attributes asks for
+        private const UInt16 otaClusterId = 0x0019;
         public const string ConfigFileName = "OtaServerConfig.xml";
 
         // Command line options, given as "-pa 1A62" (CmdLineArgs matches them with or without the '-'),
@@ -84,6 +88,9 @@ namespace OtaServer
         // Images handed out, by file id; nodes downloading (a file read from any other node is aborted)
         private Dictionary<OtaCommon.ZclOTA_FileID, byte[]> images = new Dictionary<OtaCommon.ZclOTA_FileID, byte[]>();
         private HashSet<UInt16> downloads = new HashSet<UInt16>();
+
+        // The endpoint node the last Read Attributes asked; its device's values are added under it
+        private TreeNode readAttrEndpoint;
 
         private TextBox tbComPortInfo;
         private Button btnPortSettings;
@@ -188,9 +195,19 @@ namespace OtaServer
             flpControls.Dock = DockStyle.Top;
             flpControls.AutoSize = true;
             flpControls.Controls.AddRange(new Control[] { tbComPortInfo, btnPortSettings, btnOpenClose });
+            flpControls.SetFlowBreak(btnOpenClose, true);
+            AddButton("Scan", btnScan_Click);
+            AddButton("Join", btnJoin_Click);
+            AddButton("Leave", btnLeave_Click);
+            AddButton("Discover", btnDiscover_Click);
+            AddButton("Read Attributes", btnReadAttributes_Click);
+            AddButton("Image Notify", btnImageNotify_Click);
+            AddButton("Block Request Delay", btnBlockRequestDelay_Click);
 
             tvPans = new TreeView();
             tvPans.Dock = DockStyle.Fill;
+            // The requests use the selected node, which stays marked while a button has the focus
+            tvPans.HideSelection = false;
 
             tsslOperationStatus = new ToolStripStatusLabel("Ready");
             tsslOperationStatus.Spring = true;
@@ -200,8 +217,17 @@ namespace OtaServer
             ssStatus.Items.AddRange(new ToolStripItem[] { tsslOperationStatus, tsslPortStatus });
 
             Controls.AddRange(new Control[] { tvPans, flpControls, ssStatus });
-            ClientSize = new Size(560, 380);
+            ClientSize = new Size(640, 420);
             FormClosing += new FormClosingEventHandler(OtaServer_FormClosing);
+        }
+
+        private void AddButton(string text, EventHandler click)
+        {
+            Button button = new Button();
+            button.Text = text;
+            button.AutoSize = true;
+            button.Click += click;
+            flpControls.Controls.Add(button);
         }
 
         /// <summary>
@@ -482,6 +508,127 @@ namespace OtaServer
         }
 
         //============================================================================
+        // Requests To The Dongle
+        //============================================================================
+        private void btnScan_Click(object sender, EventArgs e)
+        {
+            otaServerUtils.ScanForPans();
+        }
+
+        private void btnJoin_Click(object sender, EventArgs e)
+        {
+            TreeNode panNode = SelectedNode(0, "Pan");
+            if (panNode != null)
+            {
+                MtCmds.OtaApp.JoinReq.Tx joinReqTx = new MtCmds.OtaApp.JoinReq.Tx();
+                joinReqTx.panId = ((PanInfo)panNode.Tag).panId;
+                joinReqTx.channel = ((PanInfo)panNode.Tag).logicalChannel;
+                SharedAppObjs.mtOtaMsgs.MtSendJoin(joinReqTx);
+            }
+        }
+
+        private void btnLeave_Click(object sender, EventArgs e)
+        {
+            SharedAppObjs.mtOtaMsgs.MtSendLeave();
+        }
+
+        private void btnDiscover_Click(object sender, EventArgs e)
+        {
+            SharedAppObjs.mtOtaMsgs.MtDeviceDiscoveryRequest();
+        }
+
+        /// <summary>
+        /// Asks the selected endpoint for every OTA attribute, OtaCommon.OTA_APP_MAX_ATTRIBUTES ids a
+        /// request.
+        /// </summary>
+        private void btnReadAttributes_Click(object sender, EventArgs e)
+        {
+            TreeNode endpointNode = SelectedNode(2, "Endpoint");
+            if (endpointNode != null)
+            {
+                readAttrEndpoint = endpointNode;
+                MtCmds.OtaApp.EndpointInd.Rx endpoint = (MtCmds.OtaApp.EndpointInd.Rx)endpointNode.Tag;
+                for (UInt16 attrId = ZclOta.ATTRID_UPGRADE_SERVER_ID; attrId <= ZclOta.ATTRID_IMAGE_STAMP; attrId += OtaCommon.OTA_APP_MAX_ATTRIBUTES)
+                {
+                    MtCmds.OtaApp.ReadAttributeReq.Tx readAttributeReqTx = new MtCmds.OtaApp.ReadAttributeReq.Tx();
+                    readAttributeReqTx.dstAddr = endpoint.addr;
+                    readAttributeReqTx.endpoint = endpoint.endPoint;
+                    readAttributeReqTx.cluster = otaClusterId;
+                    readAttributeReqTx.numAttr = (byte)Math.Min(OtaCommon.OTA_APP_MAX_ATTRIBUTES, ZclOta.ATTRID_IMAGE_STAMP + 1 - attrId);
+                    readAttributeReqTx.attrId = new UInt16[readAttributeReqTx.numAttr];
+                    for (int i = 0; i < readAttributeReqTx.numAttr; i++)
+                    {
+                        readAttributeReqTx.attrId[i] = (UInt16)(attrId + i);
+                    }
+                    SharedAppObjs.mtOtaMsgs.MtSendReadAttribute(readAttributeReqTx);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Notifies the selected device (at the selected endpoint, else at every endpoint) as the
+        /// command line run does. With no image from the command line, the image to offer is asked
+        /// for first.
+        /// </summary>
+        private void btnImageNotify_Click(object sender, EventArgs e)
+        {
+            TreeNode deviceNode = SelectedNode(1, "Device");
+            if (deviceNode == null)
+            {
+                return;
+            }
+            if ((consoleArgs.imageFullPathFilename == String.Empty) && (consoleArgs.imageFullPathDirectory == String.Empty))
+            {
+                OpenFileDialog ofdImage = new OpenFileDialog();
+                ofdImage.Title = "Image To Offer";
+                ofdImage.Filter = "ZigBee Images (*.zigbee)|*.zigbee|All Files (*.*)|*.*";
+                if (ofdImage.ShowDialog(this) != DialogResult.OK)
+                {
+                    return;
+                }
+                consoleArgs.imageFullPathFilename = ofdImage.FileName;
+                consoleArgs.imageFullPathDirectory = Path.GetDirectoryName(ofdImage.FileName);
+            }
+
+            MtCmds.OtaApp.ImageNotifyReq.Tx imageNotifyTx = new MtCmds.OtaApp.ImageNotifyReq.Tx();
+            imageNotifyTx.dstAddr = ((MtCmds.OtaApp.DeviceInd.Rx)deviceNode.Tag).addr;
+            imageNotifyTx.endpoint = (tvPans.SelectedNode.Level >= 2) ? ((MtCmds.OtaApp.EndpointInd.Rx)SelectedNode(2, "Endpoint").Tag).endPoint : (byte)0xFF;
+            imageNotifyTx.payloadType = 0;
+            imageNotifyTx.jitter = 100;
+            imageNotifyTx.manufacturer = 0;
+            imageNotifyTx.imageType = 0;
+            imageNotifyTx.version = 0;
+            SharedAppObjs.mtOtaMsgs.MtSendImageNotify(imageNotifyTx);
+        }
+
+        private void btnBlockRequestDelay_Click(object sender, EventArgs e)
+        {
+            using (BlockRequestDelay blockRequestDelay = new BlockRequestDelay())
+            {
+                blockRequestDelay.ShowDialog(this);
+            }
+        }
+
+        /// <summary>
+        /// The selected tree node, or its parent at the given level (0 PAN, 1 device, 2 endpoint);
+        /// null, after a message, when nothing that deep is selected.
+        /// </summary>
+        private TreeNode SelectedNode(int level, string what)
+        {
+            TreeNode node = tvPans.SelectedNode;
+            while ((node != null) && (node.Level > level))
+            {
+                node = node.Parent;
+            }
+            if ((node == null) || (node.Level != level))
+            {
+                msgBox.UserMsgBox(this, MsgBox.MsgTypes.Warning, "Select A " + what + Environment.NewLine, moduleName);
+                return null;
+            }
+            return node;
+        }
+
+        //============================================================================
         // Dongle And Network State
         //============================================================================
         public ZDApp.DeviceState GetDeviceState()
@@ -561,20 +708,98 @@ namespace OtaServer
             node.Tag = panInfo;
         }
 
+        /// <summary>
+        /// The PAN's node, added when the scans did not report it.
+        /// </summary>
+        private TreeNode PanNode(UInt16 panId)
+        {
+            TreeNode node = FindPan(panId);
+            if (node == null)
+            {
+                node = tvPans.Nodes.Add(otaServerUtils.GetPanId(panId));
+                node.Tag = new PanInfo() { panId = panId };
+            }
+            return node;
+        }
+
+        /// <summary>
+        /// The child named key, added when missing, with the text and tag given.
+        /// </summary>
+        private TreeNode ChildNode(TreeNode parent, string key, string text, object tag)
+        {
+            TreeNode node = parent.Nodes[key] ?? parent.Nodes.Add(key, text);
+            node.Text = text;
+            node.Tag = tag;
+            // Within an update the tree is redrawn once, rather than scrolled below the parent
+            tvPans.BeginUpdate();
+            parent.Expand();
+            tvPans.EndUpdate();
+            return node;
+        }
+
+        private TreeNode DeviceNode(UInt16 panId, UInt16 addr)
+        {
+            string nodeId = otaServerUtils.GetNodeId(addr);
+            return ChildNode(PanNode(panId), nodeId, nodeId, new MtCmds.OtaApp.DeviceInd.Rx() { pan = panId, addr = addr });
+        }
+
         private void DeviceIndication(MtCmds.OtaApp.DeviceInd.Rx deviceIndRx)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new DeviceIndicationDelegate(DeviceIndication), deviceIndRx);
+                return;
+            }
+
+            DeviceNode(deviceIndRx.pan, deviceIndRx.addr);
             GuiStatusMsg("Device " + otaServerUtils.GetNodeId(deviceIndRx.addr) + " - " + otaServerUtils.GetPanId(deviceIndRx.pan));
         }
 
         private void EndpointIndication(MtCmds.OtaApp.EndpointInd.Rx endpointIndRx)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new EndpointIndicationDelegate(EndpointIndication), endpointIndRx);
+                return;
+            }
+
+            string endpoint = "Endpoint 0x" + endpointIndRx.endPoint.ToString("X2");
+            ChildNode(DeviceNode(endpointIndRx.pan, endpointIndRx.addr), endpoint, endpoint, endpointIndRx);
             GuiStatusMsg("Endpoint 0x" + endpointIndRx.endPoint.ToString("X2") + " - " + otaServerUtils.GetNodeId(endpointIndRx.addr));
         }
 
+        /// <summary>
+        /// Shows the value (a number, little endian, up to 8 bytes) or the status of an attribute,
+        /// under the endpoint last asked when it is the sender's.
+        /// </summary>
         private void ReadAttrIndication(MtCmds.OtaApp.ReadAttrInd.Rx readAttrIndRx)
         {
-            GuiStatusMsg(otaServerUtils.GetNodeId(readAttrIndRx.srcAddr) + " - " + otaServerUtils.GetOtaAttrName(readAttrIndRx.attrId) +
-                         " = " + dataUtils.GetStringFromBytes(readAttrIndRx.data, " ", false));
+            if (InvokeRequired)
+            {
+                BeginInvoke(new ReadAttrIndicationDelegate(ReadAttrIndication), readAttrIndRx);
+                return;
+            }
+
+            string name = otaServerUtils.GetOtaAttrName(readAttrIndRx.attrId);
+            string text = name + " - " + otaServerUtils.GetZclStatusMsg(readAttrIndRx.status);
+            if ((readAttrIndRx.status == Zcl.ZCL_STATUS_SUCCESS) && (readAttrIndRx.data.Length <= 8))
+            {
+                UInt64 value = 0;
+                for (int i = readAttrIndRx.data.Length - 1; i >= 0; i--)
+                {
+                    value = (value << 8) | readAttrIndRx.data[i];
+                }
+                text = name + " = 0x" + value.ToString("X" + (readAttrIndRx.data.Length * 2));
+            }
+            else if (readAttrIndRx.status == Zcl.ZCL_STATUS_SUCCESS)
+            {
+                text = name + " = " + dataUtils.GetStringFromBytes(readAttrIndRx.data, " ", false);
+            }
+            if ((readAttrEndpoint != null) && (((MtCmds.OtaApp.EndpointInd.Rx)readAttrEndpoint.Tag).addr == readAttrIndRx.srcAddr))
+            {
+                ChildNode(readAttrEndpoint, name, text, readAttrIndRx);
+            }
+            GuiStatusMsg(otaServerUtils.GetNodeId(readAttrIndRx.srcAddr) + " - " + text);
         }
 
         public void GuiStatusMsg(string statusMsg)
