@@ -128,7 +128,8 @@ namespace Tests
             // The device's flash equals the image padded with 0xFF.
             int end = Array.FindLastIndex(Image, b => b != 0xFF) + 1;
             Assert.Equal(Image.Take(end), File.ReadAllBytes(flash));
-            Assert.Contains(deviceLines, l => l.StartsWith("ENABLE 1"));
+            // The device's lines reach the test a little after its answers.
+            Assert.True(Until(() => deviceLines.Any(l => l.StartsWith("ENABLE 1"))));
         }
 
         [Theory]
