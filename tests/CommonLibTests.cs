@@ -6,6 +6,9 @@ using System.Windows.Forms;
 using EVTARIX.CommonLib;
 using Xunit;
 
+// The tests' windows share one X display through Mono's WinForms driver: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     [LicenseProvider(typeof(CLicenseProvider))]

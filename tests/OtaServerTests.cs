@@ -235,11 +235,11 @@ namespace Tests
             Thread ui = new Thread(() =>
             {
                 Window = new OtaServer.OtaServer(new CmdLineArgs());
-                // Closes each message box shown on this thread, noting its caption, so no thread waits for a user.
+                // Closes each message box shown on this thread (a form with no handle yet may be another thread's), noting its caption, so no thread waits for a user.
                 System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
                 closer.Tick += (s, e) =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && !f.InvokeRequired).ToArray())
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && f.IsHandleCreated && !f.InvokeRequired).ToArray())
                     {
                         Boxes.Enqueue(f.Text);
                         f.Close();

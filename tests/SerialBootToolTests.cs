@@ -42,9 +42,9 @@ namespace Tests
             Thread ui = new Thread(() =>
             {
                 Form = new Sbt(new CmdLineArgs());
-                // Closes every message box the code shows (on this thread), so no thread waits for a user.
+                // Closes every message box the code shows on this thread (a form with no handle yet may be another thread's), so no thread waits for a user.
                 System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-                closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Form && !f.InvokeRequired).ToArray()) f.Close(); };
+                closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.IsHandleCreated && !f.InvokeRequired).ToArray()) f.Close(); };
                 closer.Start();
                 Form.Shown += (s, e) => shown.Set();
                 Application.Run(Form);
