@@ -35,7 +35,7 @@ namespace Tests
             foreach (string f in new[] { "ping.zjs", "Local.xml" })
                 File.Copy(Path.Combine(root, "003_EVTARIXZScript/example", f), Path.Combine(Dir, f), true);
             File.WriteAllText(Path.Combine(Dir, "Global.xml"), File.ReadAllText(Path.Combine(root, "003_EVTARIXZScript/example/Global.xml"))
-                .Replace("/dev/ttyUSBzs", link).Replace("<Timeout>5<", "<Timeout>2<"));
+                .Replace("/dev/ttyUSBzs", link));
         }
 
         Process Start(string file, string args)
@@ -104,6 +104,13 @@ namespace Tests
                 "ZEngine.add_OnMessageZPI2(function (d, id, msg) { if (id == EVTARIX.ZPI2.MESSAGE_ID.SYS_PING_RESPONSE) ZEngine.Complete(false); });\n" +
                 "ZEngine.Send('DEV1', new EVTARIX.ZPI2.SYS_PING());\n");
             Assert.Contains("TEST_RESULT: FAILED", output);
+
+            // The response's handler runs while the script body is still busy.
+            output = rig.Run("busy.zjs", null, null, "busy.zjs",
+                "ZEngine.add_OnMessageZPI2(function (d, id, msg) { if (id == EVTARIX.ZPI2.MESSAGE_ID.SYS_PING_RESPONSE) ZEngine.Complete(true); });\n" +
+                "ZEngine.Send('DEV1', new EVTARIX.ZPI2.SYS_PING());\n" +
+                "for (var t = Date.now(); Date.now() - t < 1000;) ;\n");
+            Assert.Contains("TEST_RESULT: PASSED", output);
         }
 
         [Fact]
