@@ -128,6 +128,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AMissingIncludeIsACompileTimeErrorAndMergesNothing()
+        {
+            string output = rig.Run("incmissing.zjs", null, null, "incmissing.zjs", "var a = 1;\ninclude \"nosuch.zjs\";\n");
+            Assert.Contains("TEST_RESULT: COMPILE_TIME_ERROR", output);
+            Assert.Contains("Unable to load include script file: '" + rig.Dir + "\\nosuch.zjs'", output);
+            Assert.Contains("nothing merged", rig.Run("--merge incmissing.zjs merged.zjs"));
+        }
+
+        [Fact]
         public void GenerateScriptMergesTheIncludedFiles()
         {
             Assert.Contains("merged into merged.zjs", rig.Run("--merge a.zjs merged.zjs", null, null,

@@ -963,9 +963,11 @@ namespace EVTARIX.ZScript
 			// Clearing first keeps files from an earlier merge from being reported as included too
 			// many times.
 			srcFiles.Clear();
+			errorMsg = "";
 
-			// Load code to be compiled
-			string script = GetSrcCode(GetFilePath(inScript), 1).SourceCode;
+			// Load code to be compiled; a file that cannot be loaded gives no code
+			FileInfo fInfo = GetSrcCode(GetFilePath(inScript), 1);
+			string script = (fInfo == null) ? "" : fInfo.SourceCode;
 
 			if (script == "")
 			{
@@ -1469,7 +1471,8 @@ namespace EVTARIX.ZScript
       srcFiles.Clear();
 
       //Load the script file
-      fScriptCore.CodeItem.SourceText = GetSrcCode(scriptName, 1).SourceCode;
+      FileInfo fInfo = GetSrcCode(scriptName, 1);
+      fScriptCore.CodeItem.SourceText = (fInfo == null) ? "" : fInfo.SourceCode;
       if (fScriptCore.CodeItem.SourceText == "")
       {
         return false;
