@@ -239,7 +239,7 @@ namespace Tests
                 System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
                 closer.Tick += (s, e) =>
                 {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && f.IsHandleCreated && !f.InvokeRequired).ToArray())
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && f.Text != "Image To Offer" && f.IsHandleCreated && !f.InvokeRequired).ToArray())
                     {
                         Boxes.Enqueue(f.Text);
                         f.Close();
@@ -353,18 +353,30 @@ namespace Tests
             Assert.Contains("Image Stamp - Unsupported Attribute", values);
         }
 
+        // Each Image Notify asks for the image (the window was started with no -if or -id) and offers the one chosen.
         [Fact]
         public void ImageNotifyStartsADownloadOfTheImage()
         {
             Discover();
-            byte[] image = OtaServerTests.Image(0x1234, 0x0005, 2, 600);
             string client = Path.Combine(fx.Dir, "client.bin");
-            fx.Window.consoleArgs.imageFullPathFilename = Path.Combine(fx.Dir, "image.zigbee");
-            File.WriteAllBytes(fx.Window.consoleArgs.imageFullPathFilename, image);
-            Select(Pan, Client);
-            Click(fx.Window, "Image Notify");
-            Assert.True(Until(() => File.Exists(client) && File.ReadAllBytes(client).SequenceEqual(image), 30));
-            Assert.Contains("download complete: 656 bytes, status 0x00", fx.DongleLines);
+            foreach (uint version in new uint[] { 2, 3 })
+            {
+                byte[] image = OtaServerTests.Image(0x1234, 0x0005, version, 600);
+                string file = Path.Combine(fx.Dir, "image" + version + ".zigbee");
+                File.WriteAllBytes(file, image);
+                Select(Pan, Client);
+                fx.Window.BeginInvoke(new MethodInvoker(() => Click(fx.Window, "Image Notify")));
+                Form dialog = null;
+                Assert.True(Until(() => (dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Image To Offer" && f.Visible)) != null));
+                // Typed in as a user does: the folder (the dialog may start in one that is gone), then the file.
+                foreach (string name in new[] { fx.Dir, file })
+                {
+                    Do(() => All(dialog).OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = name);
+                    Click(dialog, "Open");
+                }
+                Assert.True(Until(() => File.Exists(client) && File.ReadAllBytes(client).SequenceEqual(image), 30));
+            }
+            Assert.Equal(2, fx.DongleLines.Count(line => line == "download complete: 656 bytes, status 0x00"));
         }
 
         [Fact]

@@ -92,6 +92,9 @@ namespace OtaServer
         // The endpoint node the last Read Attributes asked; its device's values are added under it
         private TreeNode readAttrEndpoint;
 
+        // Without -if or -id, every Image Notify asks for the image to offer
+        private bool askForImage;
+
         private TextBox tbComPortInfo;
         private Button btnPortSettings;
         private Button btnOpenClose;
@@ -122,6 +125,7 @@ namespace OtaServer
             sharedAppObjs.InitLogging();
 
             bool runCommandLine = GetConsoleArgs(cmdLineArgs);
+            askForImage = (consoleArgs.imageFullPathFilename == String.Empty) && (consoleArgs.imageFullPathDirectory == String.Empty);
             if (consoleArgs.logFullPathFilename != String.Empty)
             {
                 bool logOpen = SharedObjects.log.SetPathAndLogFileName(consoleArgs.logFullPathFilename);
@@ -577,10 +581,11 @@ namespace OtaServer
             {
                 return;
             }
-            if ((consoleArgs.imageFullPathFilename == String.Empty) && (consoleArgs.imageFullPathDirectory == String.Empty))
+            if (askForImage)
             {
                 OpenFileDialog ofdImage = new OpenFileDialog();
                 ofdImage.Title = "Image To Offer";
+                ofdImage.FileName = consoleArgs.imageFullPathFilename;
                 ofdImage.Filter = "ZigBee Images (*.zigbee)|*.zigbee|All Files (*.*)|*.*";
                 if (ofdImage.ShowDialog(this) != DialogResult.OK)
                 {
