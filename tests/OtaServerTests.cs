@@ -231,28 +231,8 @@ namespace Tests
             // The window reads its config beside its assembly, which the test run may have copied elsewhere.
             string config = Path.Combine(Path.GetDirectoryName(typeof(OtaServer.OtaServer).Assembly.Location), OtaServer.OtaServer.ConfigFileName);
             if (!File.Exists(config)) File.Copy(OtaServer.OtaServer.ConfigFileName, config);
-            ManualResetEvent shown = new ManualResetEvent(false);
-            Thread ui = new Thread(() =>
-            {
-                Window = new OtaServer.OtaServer(new CmdLineArgs());
-                // Closes each message box shown on this thread (a form with no handle yet may be another thread's), noting its caption, so no thread waits for a user.
-                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-                closer.Tick += (s, e) =>
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Window && !(f is OtaServer.BlockRequestDelay) && f.Text != "Image To Offer" && f.IsHandleCreated && !f.InvokeRequired).ToArray())
-                    {
-                        Boxes.Enqueue(f.Text);
-                        f.Close();
-                    }
-                };
-                closer.Start();
-                Window.Shown += (s, e) => shown.Set();
-                Application.Run(Window);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
-            Assert.True(shown.WaitOne(20000));
+            // Message boxes are closed, their captions noted; the dialogs the tests drive stay.
+            Window = WindowThread.Start(() => new OtaServer.OtaServer(new CmdLineArgs()), f => f is OtaServer.BlockRequestDelay || f.Text == "Image To Offer", Boxes.Enqueue);
             OtaServer.SharedAppObjs.serialMgr.SetPortSettings(new SerialMgr.PortSettings { portName = portApp, baudRate = 115200, flowOfControl = Handshake.None, parity = Parity.None, stopBits = StopBits.One, dataBits = 8 });
             Assert.True(Window.OpenClose_SerialPort());
         }

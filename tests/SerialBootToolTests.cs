@@ -38,21 +38,7 @@ namespace Tests
             Assert.True(File.Exists("SerialBootToolConfig.xml"));
             Type settings = typeof(Sbt).Assembly.GetType("SerialBootTool.Properties.Settings");
             settings.GetProperty("DeviceFamily").SetValue(settings.GetProperty("Default").GetValue(null), (int)DeviceFamilySelect.DeviceFamily.BLE);
-            ManualResetEvent shown = new ManualResetEvent(false);
-            Thread ui = new Thread(() =>
-            {
-                Form = new Sbt(new CmdLineArgs());
-                // Closes every message box the code shows on this thread (a form with no handle yet may be another thread's), so no thread waits for a user.
-                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 100 };
-                closer.Tick += (s, e) => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.IsHandleCreated && !f.InvokeRequired).ToArray()) f.Close(); };
-                closer.Start();
-                Form.Shown += (s, e) => shown.Set();
-                Application.Run(Form);
-            });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.IsBackground = true;
-            ui.Start();
-            Assert.True(shown.WaitOne(20000));
+            Form = WindowThread.Start(() => new Sbt(new CmdLineArgs()), f => false, caption => { });
             SerialMgr.PortSettings port = new SerialMgr.PortSettings { portName = PortApp, baudRate = 115200, flowOfControl = Handshake.None, parity = Parity.None, stopBits = StopBits.One, dataBits = 8 };
             SharedAppObjs.serialMgr.SetPortSettings(port);
         }
