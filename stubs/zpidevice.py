@@ -6,10 +6,11 @@ type asked for), in the VER2 (MT, FE len cmd0 cmd1 payload FCS, low byte first) 
 --ver1, in VER1 (02 cmdHi cmdLo len payload FCS, high byte first). Frames of the other format and
 unknown commands get no answer. --ind-after S: S seconds after the first request it sends a reset
 indication by itself (reason 0, power-up); --mute-after S: S seconds after the first request it stops
-answering. Prints one line per frame received. With --tcp it listens on a free port and first prints
+answering; --answer-after S: it answers nothing until S seconds after the first request; --noise: each
+answer comes after a byte of line noise, and its last byte 50 ms after the rest. Prints one line per frame received. With --tcp it listens on a free port and first prints
 "PORT <n>". Usage: zpidevice.py (--tcp | --serial PATH) [--ver1] [--ieee X] [--nwk X]
                     [--type COORDINATOR|ROUTER|END_DEVICE] [--state N] [--caps X] [--version A.B.C]
-                    [--ind-after S] [--mute-after S]"""
+                    [--ind-after S] [--mute-after S] [--answer-after S] [--noise]"""
 import argparse, os, select, socket, struct, sys, time
 
 num = lambda s: int(s, 0)
@@ -26,6 +27,8 @@ a.add_argument('--caps', type=num, default=0x0179)
 a.add_argument('--version', default='2.6.1')
 a.add_argument('--ind-after', type=float)
 a.add_argument('--mute-after', type=float)
+a.add_argument('--answer-after', type=float)
+a.add_argument('--noise', action='store_true')
 o = a.parse_args()
 dev_type = {'COORDINATOR': 1, 'ROUTER': 2, 'END_DEVICE': 4}[o.type]
 major, minor, maint = (int(x) for x in o.version.split('.'))
@@ -124,7 +127,13 @@ while True:
         got, c[1] = frames(c[1] + data)
         for cmd, payload in got:
             first = first or now
-            print('RX 0x%04X %s%s' % (cmd, payload.hex(), ' (muted)' if muted else ''), flush=True)
-            if cmd in answers and not muted:
+            quiet = muted or (o.answer_after is not None and now - first < o.answer_after)
+            print('RX 0x%04X %s%s' % (cmd, payload.hex(), ' (muted)' if quiet else ''), flush=True)
+            if cmd in answers and not quiet:
                 rsp, make = answers[cmd]
-                c[0](frame(rsp, make(payload)))
+                out = frame(rsp, make(payload))
+                if o.noise:
+                    c[0](b'\x00' + out[:-1])
+                    time.sleep(0.05)
+                    out = out[-1:]
+                c[0](out)

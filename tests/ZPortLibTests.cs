@@ -94,6 +94,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AutoScanKeepsScanningUntilADeviceAnswers()
+        {
+            string port = "/dev/ttyUSBzp3";
+            ManualResetEvent found = new ManualResetEvent(false);
+            Controller.NewZPortFoundEventHandler handler = delegate(ZPort zp) { if (zp.Name == port) found.Set(); };
+            Controller.AddOnNewZPortFound(handler);
+            using (ZpiDevice dev = new ZpiDevice(port, "--answer-after 4"))
+            {
+                try
+                {
+                    Controller.Instance.StartAutoScan();
+                    Assert.True(found.WaitOne(20000));
+                }
+                finally
+                {
+                    Controller.Instance.StopAutoScan();
+                    Controller.Instance.RemoveOnNewZPortFound(handler);
+                    ZPort zp = Array.Find(Controller.Instance.ZPortList, z => z.Name == port);
+                    if (zp != null)
+                        zp.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void AddNetworkZPortConnectsOverTcp()
         {
             using (ZpiDevice dev = new ZpiDevice(null, "--ieee 0x0807060504030201 --nwk 0x1234 --type ROUTER --state 7"))
@@ -107,6 +132,9 @@ namespace Tests
                 zp.Stop();
             }
             Assert.Null(Controller.Instance.AddNetworkZPort("127.0.0.1"));
+            // A byte of line noise before each answer, and the answer's last byte coming later.
+            using (ZpiDevice dev = new ZpiDevice(null, "--noise"))
+                Connect(dev).Stop();
         }
 
         [Fact]
@@ -123,6 +151,9 @@ namespace Tests
                 rsp = zp.SendMsg(new EVTARIX.ZPI1.SYS_RESET(EVTARIX.ZPI1.SYS_RESET.RESET_TYPE.HARD), 1000);
                 Assert.Equal(ZPort.SEND_ERROR_CODE.NO_MATCHING_RESPONSE_MESSAGE, rsp.ErrorCode);
                 Assert.Null(rsp.ResponseObject);
+                dev.Dispose();
+                Thread.Sleep(500);
+                Assert.Equal(ZPort.SEND_ERROR_CODE.COM_PORT_WRITE_ERROR, zp.SendMsg(new EVTARIX.ZPI2.SYS_VERSION()));
                 zp.Stop();
             }
         }
@@ -154,8 +185,15 @@ namespace Tests
             {
                 ZPort zp = Connect(dev);
                 Assert.True(zp.TraceOn(trace, true));
+                ManualResetEvent heartbeat = new ManualResetEvent(false);
                 Assert.True(zp.Reset());
                 Assert.False(zp.Resetting);
+                zp.AddOnTrace(delegate(ZPort sender, ZPort.MESSAGE_TYPE type, string html, string txt)
+                {
+                    if (type == ZPort.MESSAGE_TYPE.OUTGOING && txt.Contains("SYS_PING"))
+                        heartbeat.Set();
+                });
+                Assert.True(heartbeat.WaitOne(10000));
                 Thread.Sleep(200);
                 Assert.True(zp.TraceOff());
                 zp.SendMsg(new EVTARIX.ZPI2.SYS_VERSION(), 2000);

@@ -97,6 +97,7 @@ namespace EVTARIX.ZPortLib
                 scanner.Enabled = true;
 
             // Start timer threads to scan, and initialize all found devices.
+            StopAutoScan();
             thrScanZPort = new Timer(new TimerCallback(this.ScanZPorts), null, 0, SCAN_INTERVAL);
         }
 
@@ -192,8 +193,6 @@ namespace EVTARIX.ZPortLib
         {
             try
             {
-                StopAutoScan();
-
                 if (zportList != null)
                     foreach (ZPort zp in zportList.Values)
                         zp.Stop();
@@ -207,6 +206,7 @@ namespace EVTARIX.ZPortLib
         public void Dispose()
         {
             // Call public Dispose on the zport objects
+            StopAutoScan();
             StopAllZPorts();
 
             // Call public Dispose on the portManager object
@@ -364,12 +364,13 @@ namespace EVTARIX.ZPortLib
         private void ScanZPorts( object scanList )
         {
             // This guard keeps a timer tick from starting a scan while another scan is running.
-            // The flag is a plain bool with no lock, so two threads entering at the same moment
-            // can both pass it.
-            if ( scanInprogress )
-                return;
+            lock ( scannerList )
+            {
+                if ( scanInprogress )
+                    return;
 
-            scanInprogress = true;
+                scanInprogress = true;
+            }
 
             //try init the scanners again
             InitScanners();

@@ -199,7 +199,10 @@ namespace EVTARIX.ZPortLib
                 // The out buffer adds the framing around the command ID and payload. A write
                 // failure is reported only as COM_PORT_WRITE_ERROR.
                 byte[] sendBuffer = outBuffer.FormatBuffer(cmdID, tmpObjBfr);
-                transportManager.SendBuffer(associatedPort, sendBuffer);
+                if (!transportManager.SendBuffer(associatedPort, sendBuffer))
+                {
+                    return ZPort.SEND_ERROR_CODE.COM_PORT_WRITE_ERROR;
+                }
             }
             catch
             {
@@ -341,9 +344,9 @@ namespace EVTARIX.ZPortLib
             ZPort.SEND_ERROR_CODE retVal = ZPort.SEND_ERROR_CODE.NO_ERROR;
 
             string tmpOadMsgParseStr = oadObj.GetType().ToString().Remove(0, className.Length + 1);
-            // An undefined version is treated like the latest. Any other defined version matches
-            // only the part of the type name starting at "ZLMSGID_".
-            if (oadProVer != OAD_VER_UNDEFINED && oadProVer != OAD_VER_LATEST)
+            // An undefined version is treated like the latest. An older defined version matches
+            // only the part of the type name starting at "ZLMSGID_"; a newer one is not supported.
+            if (oadProVer != OAD_VER_UNDEFINED && oadProVer < OAD_VER_LATEST)
             {
                 tmpOadMsgParseStr = tmpOadMsgParseStr.Substring(tmpOadMsgParseStr.IndexOf("ZLMSGID_"));
             }
@@ -586,8 +589,6 @@ namespace EVTARIX.ZPortLib
 			    }
                 else if (fldInfo.FieldType.Equals(Type.GetType("System.Object")))
                 {
-                    // Each field overwrites retVal, so only the result of the last field reaches
-                    // the caller.
                     retVal = AddObject(ref al, fldInfo, payloadObj, preVal, doSwap);
                 }
                 else if (fldInfo.FieldType.BaseType.Equals(Type.GetType("System.Enum")))
@@ -596,9 +597,13 @@ namespace EVTARIX.ZPortLib
                 }
                 else
                 {
-                    // Field types with no encoder mark the send as INVALID_PARAM, but the loop
-                    // keeps going.
+                    // Field types with no encoder mark the send as INVALID_PARAM.
                     retVal = ZPort.SEND_ERROR_CODE.INVALID_PARAM;
+                }
+                // The first field that fails to encode ends the payload with its error.
+                if (retVal != ZPort.SEND_ERROR_CODE.NO_ERROR)
+                {
+                    break;
                 }
             }
             return retVal;

@@ -238,9 +238,8 @@ namespace EVTARIX.ZPortLib
                         // count 3 gives 8.
                         currPacketLen = dataBfr[start + payloadCntLoc] + MIN_PACKET_LEN;
 
-                        // Compares against totalCnt, not totalCnt - start, so a header late in the
-                        // buffer can pass this check and then read beyond the valid data.
-                        if (currPacketLen <= totalCnt)
+                        // Only the bytes from the header on belong to this packet.
+                        if (currPacketLen <= totalCnt - start)
                         {
                             //take from after header to before FCS and calc
                             if (CalculateFCS(dataBfr, start + DATA_START_INDEX,  currPacketLen - PACKET_WRAPPER_SIZE) == dataBfr[start + currPacketLen -1])

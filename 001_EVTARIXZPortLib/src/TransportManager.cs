@@ -153,9 +153,8 @@ namespace EVTARIX.ZPortLib
 			socketList[socketName] = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
 			
 			IPHostEntry hostInfo = Dns.GetHostEntry(GetMachine(socketName));
-			// Only the first resolved address is tried; if it is not IPv4, Connect on this
-			// InterNetwork socket fails.
-			IPEndPoint endPoint = new IPEndPoint(hostInfo.AddressList[0], GetPortNumber(socketName));
+			// The first IPv4 address is tried, as this is an InterNetwork socket.
+			IPEndPoint endPoint = new IPEndPoint(Array.Find(hostInfo.AddressList, delegate(IPAddress address) { return address.AddressFamily == AddressFamily.InterNetwork; }), GetPortNumber(socketName));
 			
 			((Socket)socketList[socketName]).Connect(endPoint);
 			 
@@ -534,11 +533,12 @@ namespace EVTARIX.ZPortLib
 		public override bool SendBuffer(string portName, byte[] buffer)
 		{
 			bool isSent = true;
+			object port = portHandleList[portName];
 			try
 			{
 				// Locking on the SerialPort object serializes senders per port; an unknown name
-				// passes null here and throws before the try body runs.
-				Monitor.Enter(portHandleList[portName]);
+				// passes null here, which throws and makes the send fail.
+				Monitor.Enter(port);
 				// Busy-waits until NXT_PKT_WAIT_INTERVAL ms have passed since the last send,
 				// holding the lock and a CPU core.
 				while(true)
@@ -562,7 +562,8 @@ namespace EVTARIX.ZPortLib
 			}
 			finally
 			{
-				Monitor.Exit(portHandleList[portName]);
+				if (port != null)
+					Monitor.Exit(port);
 			}
 			return isSent;
 		}

@@ -103,6 +103,7 @@ namespace EVTARIX.ZPortLib
 		private event TraceEventHandler OnTraceHandler;
 		private object expectedRsp;
 		private bool stopHB = false;
+		private bool resumeHBAfterReset = false; // the heartbeat was on when a reset suspended it
 		private Thread hbThread;
 		private ushort expectedRspCmdID;
 		private ushort nwkAddr;
@@ -117,6 +118,7 @@ namespace EVTARIX.ZPortLib
 		private bool isAssociated = false;
 		private bool isScanning = false;
 		private StreamWriter logFile = null;
+		private object logFileLock = new object(); // trace writes come from the rx and the sending threads
 		private DateTime resetTS; // reset time stamp.
 		private string portName;
 		private ushort capsValue;
@@ -231,8 +233,15 @@ namespace EVTARIX.ZPortLib
 				{
 					filename += ".html";
 				}
-				logFile = new StreamWriter(filename, !overWrite);
-				logFile.WriteLine("<p></p>");
+				if( logFile != null )
+				{
+					TraceOff();
+				}
+				lock( logFileLock )
+				{
+					logFile = new StreamWriter(filename, !overWrite);
+					logFile.WriteLine("<p></p>");
+				}
 			}
 			catch
 			{
@@ -250,8 +259,11 @@ namespace EVTARIX.ZPortLib
 		{
 			try
 			{
-				logFile.Close();
-				logFile = null;
+				lock( logFileLock )
+				{
+					logFile.Close();
+					logFile = null;
+				}
 			}
 			catch
 			{
@@ -371,7 +383,7 @@ namespace EVTARIX.ZPortLib
 				try
 				{
 					resetting = false;
-					if( stopHB == false )
+					if( resumeHBAfterReset )
 					{
 						ResumeHB();
 					}
@@ -474,7 +486,7 @@ namespace EVTARIX.ZPortLib
 				try
 				{
 					resetting = false;
-					if( stopHB == false )
+					if( resumeHBAfterReset )
 					{
 						ResumeHB();
 					}
@@ -599,10 +611,10 @@ namespace EVTARIX.ZPortLib
 
 			DateTime currTime = DateTime.Now;
 			IFormatProvider ifp = CultureInfo.InvariantCulture;
-			strHTML += "<b>" + currTime.ToString( "hh:mm:ss.FF", ifp ) +
+			strHTML += "<b>" + currTime.ToString( "HH:mm:ss.FF", ifp ) +
 					" " + portName +
 				"</b> " + idDec + " (0x" + idHex + ")";
-			strTxt += currTime.ToString( "hh:mm:ss.FF", ifp ) + " " + portName + " " + idDec +
+			strTxt += currTime.ToString( "HH:mm:ss.FF", ifp ) + " " + portName + " " + idDec +
 				" (0x" + idHex + ")";
 
 			strHTML += GetFieldValue( msg, true, 0 );
@@ -622,10 +634,13 @@ namespace EVTARIX.ZPortLib
 				}
 			}
 
-			if( logFile != null )
+			lock( logFileLock )
 			{
-				logFile.Write( strHTML );
-				logFile.WriteLine( "</FONT>" );
+				if( logFile != null )
+				{
+					logFile.Write( strHTML );
+					logFile.WriteLine( "</FONT>" );
+				}
 			}
 		}
 
@@ -1027,6 +1042,7 @@ namespace EVTARIX.ZPortLib
 			isRunning = false;
 			isZBBoard = false;
 			stopHB = false;
+			resumeHBAfterReset = false;
 			resetting = false;
 			isAssociated = false;
 			pingExpectedCnt = 0;
@@ -1130,7 +1146,7 @@ namespace EVTARIX.ZPortLib
 				if( diff.TotalMilliseconds > RESET_RESPONSE_TIMEOUT )
 				{
 					resetting = false;
-					if( stopHB == false )
+					if( resumeHBAfterReset )
 					{
 						ResumeHB();
 					}
@@ -1150,6 +1166,7 @@ namespace EVTARIX.ZPortLib
 			{
 				resetting = true;
 				resetTS = DateTime.Now;
+				resumeHBAfterReset |= ( stopHB == false );
 				SuspendHB();
 			}
 
@@ -1192,6 +1209,7 @@ namespace EVTARIX.ZPortLib
 		private void ResumeHB()
 		{
 			stopHB = false;
+			resumeHBAfterReset = false;
 		}
 
 		#region Public properties
