@@ -117,12 +117,11 @@ namespace GaldaRo
                                         txCommand.data = txMtMsg.data;
                                         txCommand.tag = txMtMsg;
 
+                                        retVal = true;
                                         if (TxDataQueueCallback != null)
                                         {
-                                            TxDataQueueCallback.Invoke(txCommand);
+                                            retVal = TxDataQueueCallback.Invoke(txCommand);
                                         }
-
-                                        retVal = true;
                                     }
                                 }
                             }

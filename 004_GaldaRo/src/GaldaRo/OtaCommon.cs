@@ -210,7 +210,7 @@ namespace GaldaRo
                                                                 return isParsed;
                                                             }
                                                         }
-                                                        isParsed = true;
+                                                        isParsed = !error;
                                                     }
                                                 }
                                             }
@@ -303,7 +303,7 @@ namespace GaldaRo
                                                             }
                                                         }
 
-                                                        isParsed = true;
+                                                        isParsed = !error;
                                                     }
                                                 }
                                             }

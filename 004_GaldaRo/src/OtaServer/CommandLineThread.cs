@@ -50,6 +50,11 @@ namespace OtaServer
         /// Also written from outside the task thread by StopCommandLineOperations.
         /// </summary>
         private RunState state;
+        /// <summary>
+        /// Set by StopCommandLineOperations, so a state the task thread sets afterwards cannot
+        /// undo the stop.
+        /// </summary>
+        private bool stopRequested;
         private class ThreadData
         {
             public OtaServer otaServer;
@@ -221,6 +226,10 @@ namespace OtaServer
                     break;
                 }
 
+                if (stopRequested)
+                {
+                    state = RunState.ERROR_STOP;
+                }
                 switch (state)
                 {
                     case RunState.OPEN_COM:
@@ -576,6 +585,7 @@ namespace OtaServer
             {
                 // Takes effect at the next state-machine pass, after any wait still in progress.
                 state = RunState.ERROR_STOP;
+                stopRequested = true;
             }
         }
 
