@@ -128,12 +128,16 @@ namespace Tests
         }
 
         [Fact]
-        public void AMissingIncludeIsACompileTimeErrorAndMergesNothing()
+        public void AMissingOrCircularIncludeIsACompileTimeErrorAndMergesNothing()
         {
             string output = rig.Run("incmissing.zjs", null, null, "incmissing.zjs", "var a = 1;\ninclude \"nosuch.zjs\";\n");
             Assert.Contains("TEST_RESULT: COMPILE_TIME_ERROR", output);
             Assert.Contains("Unable to load include script file: '" + rig.Dir + "\\nosuch.zjs'", output);
             Assert.Contains("nothing merged", rig.Run("--merge incmissing.zjs merged.zjs"));
+
+            output = rig.Run("loopa.zjs", null, null, "loopa.zjs", "include \"loopb.zjs\";\n", "loopb.zjs", "include \"loopa.zjs\";\n");
+            Assert.Contains("TEST_RESULT: COMPILE_TIME_ERROR", output);
+            Assert.Contains("File is being included too many times: " + rig.Dir + "\\loopa.zjs", output);
         }
 
         [Fact]

@@ -1515,6 +1515,9 @@ namespace EVTARIX.ZScript
 				string src = sf.Code;
 				sf.Close();
 				FileInfo fInfo = new FileInfo(fName, startsAt);
+				// Registered while its includes load too, so a file that includes itself, directly
+				// or through another file, is rejected.
+				srcFiles.Add(fName, fInfo);
 				MatchCollection includes = GetIncludes(src);
 			
 				foreach(Match m in includes)
@@ -1565,8 +1568,9 @@ namespace EVTARIX.ZScript
 				}
 
 				fInfo.SourceCode = src;
-				// A file is registered only after all its includes have loaded, so srcFiles lists
-				// included files before their parents.
+				// Registered again after all its includes have loaded, so srcFiles lists included
+				// files before their parents.
+				srcFiles.Remove(fName);
 				srcFiles.Add(fName, fInfo);
 				return (fInfo);
 			}
