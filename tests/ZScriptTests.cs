@@ -153,6 +153,7 @@ namespace Tests
         {
             string output = rig.Run("pause.zjs", "paused", "resume", "pause.zjs", "ZEngine.Pause();\nZEngine.Complete(true);\n");
             Assert.Contains("TEST_RESULT: PASSED", output);
+            Assert.Contains("TEST_RESULT: USER_ABORTED", rig.Run("pause.zjs", "paused", "terminate"));
 
             output = rig.Run("wait.zjs", "trace: waiting", "terminate", "wait.zjs", "ZEngine.WriteLog('waiting');\n");
             Assert.Contains("TEST_RESULT: USER_ABORTED", output);

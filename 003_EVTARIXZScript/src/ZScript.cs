@@ -1192,6 +1192,9 @@ namespace EVTARIX.ZScript
 			{
 				fScriptCore.Complete(false);
 			} 
+
+			// A script held in its own Pause, or in a send held by Pause, is released so it can end.
+			Resume();
 		} // END Terminate
 		#endregion
     #endregion
