@@ -1950,12 +1950,13 @@ namespace EVTARIX.ZScript
 		{
 			foreach(DeviceConfig dc in devInfoList.Values)
 			{
-				if (dc.Connection == zp.Name)
+				// The device bound to this port; its Connection may differ from the port name in case.
+				if (dc.Device == zp)
 				{
 					// Port names in the traffic text are replaced with the device IDs from the
 					// config before logging.
-					transferMsgHtml = transferMsgHtml.Replace(dc.Connection, dc.ID);
-					transferMsgTxt = transferMsgTxt.Replace(dc.Connection, dc.ID);
+					transferMsgHtml = transferMsgHtml.Replace(zp.Name, dc.ID);
+					transferMsgTxt = transferMsgTxt.Replace(zp.Name, dc.ID);
 
 					if (this.OnTransferMessage != null)
 					{
@@ -2055,7 +2056,7 @@ namespace EVTARIX.ZScript
      
 			foreach (DeviceConfig dc in devInfoList.Values)
 			{
-				if (dc.Connection == zp.Name)
+				if (dc.Device == zp)
 				{
           // Messages from ports that match no configured device are dropped.
           fScriptCore.SendToScript(dc.ID, msg);
