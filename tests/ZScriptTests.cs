@@ -141,6 +141,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AReadOnlyScriptRuns()
+        {
+            // For root only an immutable file cannot be opened for writing.
+            string script = Path.Combine(rig.Dir, "readonly.zjs");
+            File.WriteAllText(script, "ZEngine.Complete(true);\n");
+            Process.Start("chattr", "+i " + script).WaitForExit();
+            try { Assert.Contains("TEST_RESULT: PASSED", rig.Run("readonly.zjs")); }
+            finally { Process.Start("chattr", "-i " + script).WaitForExit(); }
+        }
+
+        [Fact]
         public void GenerateScriptMergesTheIncludedFiles()
         {
             Assert.Contains("merged into merged.zjs", rig.Run("--merge a.zjs merged.zjs", null, null,

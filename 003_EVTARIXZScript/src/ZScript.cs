@@ -892,7 +892,7 @@ namespace EVTARIX.ZScript
 
         try
         {
-          fFile = System.IO.File.Open(filename, FileMode.Open);
+          fFile = System.IO.File.Open(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
           fFileName = filename;
 
           if (fFile != null)
