@@ -1682,13 +1682,19 @@ namespace EVTARIX.ZScript
         return (TEST_RESULT.READ_CONFIG_ERROR);	
       }
 
+      if (nodeList.Count == 0)
+      {
+        errorMsg = "No DeviceList in Global Config file.";
+        return (TEST_RESULT.READ_CONFIG_ERROR);
+      }
+
         // Only the first DeviceList element is read. Each child is one device.
         foreach (XmlNode dl in nodeList[0])
         {
-            string sysCom = dl.SelectSingleNode("Connection").InnerText;
-
             try
             {
+                string sysCom = dl.SelectSingleNode("Connection").InnerText;
+
                 if (devInfoList.Contains(dl.SelectSingleNode("ID").InnerText) == false)
                 {
                   DeviceConfig dConfig = new DeviceConfig(null, dl.SelectSingleNode("ID").InnerText, 
@@ -1705,10 +1711,10 @@ namespace EVTARIX.ZScript
                   return (TEST_RESULT.READ_CONFIG_ERROR);
                 }
             }
-            catch
+            catch (Exception e)
             {
-              // A missing element or an unknown DeviceType ends the load with no error message
-              // set.
+              // A missing element or an unknown DeviceType ends the load.
+              errorMsg = "Error reading DeviceList from Global Config file.\n" + e.Message;
               return (TEST_RESULT.READ_CONFIG_ERROR);
             }
         }
