@@ -1538,7 +1538,8 @@ namespace EVTARIX.ZScript
 					// merged a second time.
 					if (srcFiles.Contains(fn) == false)
 					{
-						FileInfo includeFInfo = GetSrcCode(fn, FileInfo.GetLineNumber(src, s));
+						// The included file starts at the include's line in the merged source.
+						FileInfo includeFInfo = GetSrcCode(fn, startsAt + FileInfo.GetLineNumber(src, s) - 1);
 
 						if (includeFInfo == null)
 						{
