@@ -1492,7 +1492,7 @@ namespace EVTARIX.ZScript
 			// Two regexes to remove comments since single and dualine comment styles differ
 			commentRemover = new Regex("//.*");
 			src = commentRemover.Replace(src, "");
-			commentRemover = new Regex(@"(/\*)[^(\*/)]*(\*/)");
+			commentRemover = new Regex(@"(/\*).*?(\*/)", RegexOptions.Singleline);
 			src = commentRemover.Replace(src, "");
 
 			// Requires at least one space after "include", a quoted name on one line, and a
