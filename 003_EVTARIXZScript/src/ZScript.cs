@@ -1638,6 +1638,11 @@ namespace EVTARIX.ZScript
           {
             dc.Device.RemoveOnTrace(dc.TraceHandle);
           }
+
+          if (dc.ErrorHandle != null)
+          {
+            dc.Device.RemoveOnError(dc.ErrorHandle);
+          }
         }
       }
 
