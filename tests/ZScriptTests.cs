@@ -178,6 +178,9 @@ namespace Tests
             Assert.Contains("TEST_RESULT: PREREQUISITE_ERROR", rig.Run("ping.zjs missing.xml"));
             string output = rig.Run("ping.zjs bad.xml", null, null, "bad.xml", "<GlobalConfig><Timeout>1</Timeout>");
             Assert.Contains("TEST_RESULT: READ_CONFIG_ERROR", output);
+            // A local configuration with no variables.
+            Assert.Contains("TEST_RESULT: PASSED", rig.Run("pass.zjs Global.xml novars.xml", null, null, "pass.zjs", "ZEngine.Complete(true);\n",
+                "novars.xml", "<LocalConfig><TestConfig><ConfigID>A</ConfigID><DeviceList><Device><ID>DEV1</ID></Device></DeviceList></TestConfig></LocalConfig>"));
         }
 
         [Fact]

@@ -1898,7 +1898,7 @@ namespace EVTARIX.ZScript
       UpdateDeviceList(deviceNames);
 
       // Get configuration variables
-      XmlNodeList varNodes = localCfg.SelectSingleNode("VariableList").SelectNodes("Variable");
+      XmlNodeList varNodes = localCfg.SelectNodes("VariableList/Variable");
       varList.Clear();
       
       if (varNodes.Count > 0)
