@@ -720,6 +720,9 @@ namespace EVTARIX.ZScript
 			/// <returns>Void.</returns>
 			public void Pause()
 			{
+				// Set before the notification, so a Resume that answers it is not lost.
+				isPaused = true;
+
 				if (this.OnCoreScriptPaused != null)
 				{
 					// The pause notification is raised on its own thread, because the current
@@ -727,8 +730,6 @@ namespace EVTARIX.ZScript
 					System.Threading.Thread newThread = new System.Threading.Thread(new System.Threading.ThreadStart(OnCoreScriptPaused));
 					newThread.Start();
 				}
-
-				isPaused = true;
 			
 				while (isPaused == true)
 				{
