@@ -106,10 +106,10 @@ namespace SerialBootTool
             taskThread.Name = "IoHandlerExit";
             taskThread.Start();
             Thread.Sleep(0);
-            // Spins until the new thread reports alive, so StartIoHandlerExit returns only after
-            // the exit sequence has begun. Thread.Sleep(0) above yields the rest of this time
-            // slice first.
-            do { } while (!taskThread.IsAlive);
+            // Spins until the new thread has started, so StartIoHandlerExit returns only after
+            // the exit sequence has begun (it may already have ended). Thread.Sleep(0) above
+            // yields the rest of this time slice first.
+            do { } while ((taskThread.ThreadState & ThreadState.Unstarted) != 0);
         }
 
         //-----------------------------------
