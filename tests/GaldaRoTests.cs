@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -110,6 +111,25 @@ namespace Tests
             Assert.Equal(2, item);
             Assert.False(queue.qDataReadyEvent.WaitOne(0));
             Assert.False(queue.RemoveQHead(ref item));
+        }
+
+        [Fact]
+        public void RxDataThreadReleasesTheStopWaitLockWhenItsCallbackThrows()
+        {
+            RxDataThread rxData = new RxDataThread();
+            ManualResetEvent called = new ManualResetEvent(false);
+            rxData.RxDataCallback = data => { called.Set(); throw new InvalidOperationException("callback failed"); };
+            try
+            {
+                rxData.dataQ.AddQTail(new RxDataThread.RxData());
+                Assert.True(called.WaitOne(5000));
+                // The transmit thread arms and disarms each wait through RxStopWait.
+                Assert.True(Task.Run(() => rxData.RxStopWait(false, null)).Wait(5000));
+            }
+            finally
+            {
+                rxData.threadCtrl.ExitThread();
+            }
         }
 
         [Theory]

@@ -240,13 +240,14 @@ namespace GaldaRo
                 // Return good data found.
                 dataFound = true;
 
-                // If anything above throws, this release is skipped and the mutex stays held by
-                // this thread.
+                // If anything above throws, the catch below releases the mutex instead.
                 stopWaitMutex.ReleaseMutex();
 
             }
             catch (Exception ex)
             {
+                stopWaitMutex.ReleaseMutex();
+
                 errMsg = "Process Queue Data Problem" + Environment.NewLine +
                                 "Thread = " + taskThread.Name + Environment.NewLine +
                                 ex.Message + Environment.NewLine;
