@@ -114,6 +114,32 @@ namespace Tests
         }
 
         [Fact]
+        public void TxDataThreadTellsTheCallerOfAFailedStopWaitSendAndGoesOn()
+        {
+            // No receive side is attached, as before IoThreadMgr.Init.
+            TxDataThread txData = new TxDataThread();
+            ConcurrentQueue<string> sent = new ConcurrentQueue<string>();
+            bool waiting = true, result = true;
+            ManualResetEvent told = new ManualResetEvent(false);
+            txData.TxDataCallback = tx => { sent.Enqueue(tx.cmdName); return false; };
+            txData.TxWaitingCallback = w => waiting = w;
+            try
+            {
+                txData.dataQ.AddQTail(new TxDataThread.TxData { cmdName = "First", data = new byte[] { 1 }, stopWait = true, timeoutMs = 60000, txResult = (r, name, err) => { result = r; told.Set(); } });
+                txData.dataQ.AddQTail(new TxDataThread.TxData { cmdName = "Second", data = new byte[] { 2 } });
+                Assert.True(told.WaitOne(5000));
+                Assert.False(result);
+                Assert.False(waiting);
+                for (int i = 0; i < 50 && sent.Count < 2; i++) Thread.Sleep(100);
+                Assert.Equal(new[] { "First", "Second" }, sent);
+            }
+            finally
+            {
+                txData.threadCtrl.ExitThread();
+            }
+        }
+
+        [Fact]
         public void RxDataThreadReleasesTheStopWaitLockWhenItsCallbackThrows()
         {
             RxDataThread rxData = new RxDataThread();

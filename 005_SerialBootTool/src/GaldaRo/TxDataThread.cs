@@ -391,13 +391,28 @@ namespace GaldaRo
                 result = TxDataCallback(txData);
 
                 // A failed send cancels the wait on both threads, so the loop does not sit for
-                // timeoutMs waiting for a reply to a command that was never sent.
+                // timeoutMs waiting for a reply to a command that was never sent. Those waiting on
+                // a stop-wait item are told, as on a timeout.
                 if (result == false)
                 {
-                    RxStopWaitCallback(false, null);
+                    if (RxStopWaitCallback != null)
+                    {
+                        RxStopWaitCallback(false, null);
+                    }
                     stopWaitSuccessEvent.Reset();
                     stopWaitMsg = false;
                     stopWaitEvent = null;
+                    if (txData.stopWait == true)
+                    {
+                        if (TxWaitingCallback != null)
+                        {
+                            TxWaitingCallback(false);
+                        }
+                        if (txData.txResult != null)
+                        {
+                            txData.txResult(false, txData.cmdName, null);
+                        }
+                    }
                 }
             }
 
