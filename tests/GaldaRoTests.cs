@@ -114,6 +114,33 @@ namespace Tests
         }
 
         [Fact]
+        public void FileMgrReadsToAnOffsetAndLetsGoOfAFileItCannotWrite()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "filemgr" + Process.GetCurrentProcess().Id + ".bin");
+            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4 });
+            FileMgr fileMgr = new FileMgr();
+            fileMgr.SetUseMsgBox(false);
+            try
+            {
+                byte[] read = null;
+                Assert.True(fileMgr.Open(path));
+                Assert.True(fileMgr.Read(ref read, 2, 3));
+                Assert.Equal(new byte[] { 0, 0, 1, 2, 3 }, read);
+
+                // A full disk: neither the write nor the flush of the bytes still buffered gets through.
+                Assert.True(fileMgr.Open("/dev/full"));
+                Assert.True(fileMgr.Write(new byte[10]));
+                Assert.False(fileMgr.Write(new byte[8192]));
+                Assert.False(fileMgr.CheckFileOpen());
+                Assert.True(Task.Run(() => new FileMgr().CheckFileOpen()).Wait(5000));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void TxDataThreadTellsTheCallerOfAFailedStopWaitSendAndGoesOn()
         {
             // No receive side is attached, as before IoThreadMgr.Init.

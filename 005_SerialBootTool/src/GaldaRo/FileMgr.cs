@@ -82,7 +82,7 @@ namespace GaldaRo
             fileMutex.WaitOne();
             try
             {
-                readBytes = new byte[length];
+                readBytes = new byte[offset + length];
                 int numBytesRead = fileStream.Read(readBytes, offset, length);
                 if (numBytesRead != length)
                     success = false;
@@ -168,6 +168,7 @@ namespace GaldaRo
 
         /// <summary>
         /// Flushes buffered writes before closing. With nothing open, it only clears the field.
+        /// A flush that fails (a full disk) still closes the file, and returns false.
         /// </summary>
         public bool Close()
         {
@@ -175,8 +176,21 @@ namespace GaldaRo
             bool success = true;
             if (fileStream != null)
             {
-                fileStream.Flush();
-                fileStream.Close();
+                try
+                {
+                    try
+                    {
+                        fileStream.Flush();
+                    }
+                    finally
+                    {
+                        fileStream.Close();
+                    }
+                }
+                catch (Exception)
+                {
+                    success = false;
+                }
             }
             fileStream = null;
             fileMutex.ReleaseMutex();
