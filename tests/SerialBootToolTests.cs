@@ -149,9 +149,10 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData("--rev 0")]
-        [InlineData("--rev 1")]
-        public void EncryptReadsBackTheDevicesEncryptedImage(string device)
+        [InlineData("--rev 0", true)]
+        [InlineData("--rev 1", true)]
+        [InlineData("--rev 0", false)]
+        public void EncryptReadsBackTheDevicesEncryptedImage(string device, bool progress)
         {
             File.WriteAllBytes(flash, Image);
             StartDevice(device);
@@ -160,7 +161,8 @@ namespace Tests
             c.seqNum = 0; c.addrOffset = 0; c.result = SbControl.Result.Failure; c.state = SbControl.ServerState.Handshake;
             ManualResetEvent done = new ManualResetEvent(false);
             bool success = false;
-            EncryptThread encrypt = new EncryptThread { EncryptCompleteCallback = ok => { success = ok; done.Set(); }, ReportProgressCallback = p => { } };
+            EncryptThread encrypt = new EncryptThread { EncryptCompleteCallback = ok => { success = ok; done.Set(); } };
+            if (progress) encrypt.ReportProgressCallback = p => { };
             encrypt.Start();
             Assert.True(done.WaitOne(30000));
             Assert.True(success);

@@ -270,12 +270,12 @@ namespace SerialBootTool
                             else
                                 eventTimeout = ConfigData.loadTimeout;
 
+                            // seqNum advances only here, with or without a progress callback.
+                            // Block 40 gives 1% and block 4000 gives 100%. The byte cast keeps
+                            // only the low 8 bits once seqNum/40 passes 255.
+                            percentComplete = (byte)(SharedAppObjs.sbControl.seqNum++ / 40);
                             if (ReportProgressCallback != null)
                             {
-                                // seqNum advances only here, and only when a progress callback is
-                                // set. Block 40 gives 1% and block 4000 gives 100%. The byte cast
-                                // keeps only the low 8 bits once seqNum/40 passes 255.
-                                percentComplete = (byte)(SharedAppObjs.sbControl.seqNum++ / 40);
                                 // Only increases are reported, so the callback sees each
                                 // percentage at most once.
                                 if (percentComplete > percentCompleteAux)
