@@ -198,6 +198,17 @@ namespace Tests
             fx.Form.Invoke(new Action(() => noResetVectorVerify.Checked = false));
         }
 
+        [Fact]
+        public void EncryptImageButtonStartsNoReadWhenItsFileDialogIsCancelled()
+        {
+            StartDevice("--rev 0");
+            // The save dialog is closed unanswered, as its Cancel does.
+            Click("btnEncryptImage_Click");
+            Assert.Equal(SbControl.ServerState.Idle, SharedAppObjs.sbControl.state);
+            Button encrypt = (Button)typeof(Sbt).GetField("btnEncryptImage", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(fx.Form);
+            Assert.True(encrypt.Enabled);
+        }
+
         [Theory]
         [InlineData(DeviceFamilySelect.DeviceFamily.RF4CE, "TGT_BOOTLOAD 1")]
         [InlineData(DeviceFamilySelect.DeviceFamily.BLE, "FORCE_BOOT 1")]

@@ -981,6 +981,12 @@ namespace SerialBootTool
                     fileError = true;
                 }
             }
+            else
+            {
+                // A cancelled dialog starts no read and gives back the transfer buttons.
+                fileError = true;
+                UserInputBasedOnImageTransfer(false);
+            }
 
             if (fileError == false)
             {
