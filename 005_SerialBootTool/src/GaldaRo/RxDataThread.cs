@@ -227,11 +227,11 @@ namespace GaldaRo
 
                 if (RxDataCallback != null)
                 {
-                    // The timestamp is replaced only when the producer has already set a non-empty
-                    // time; items with an empty time keep it empty.
-                    if ((rxData.time != null) && (rxData.time.Length > 0))
+                    // Only an item whose producer set no time is stamped; a time already set is
+                    // kept.
+                    if ((rxData.time == null) || (rxData.time.Length == 0))
                     {
-                        rxData.time = DateTime.Now.ToString("hh:mm:ss.fff");
+                        rxData.time = DateTime.Now.ToString("HH:mm:ss.fff");
                     }
 
                     RxDataCallback(rxData);

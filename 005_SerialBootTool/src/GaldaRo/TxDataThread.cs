@@ -374,7 +374,7 @@ namespace GaldaRo
             }
 
             // Tx time
-            txData.time = DateTime.Now.ToString("hh:mm:ss.fff");
+            txData.time = DateTime.Now.ToString("HH:mm:ss.fff");
 
             // update the tx message time in the stp wait event just in case it has to
             // displayed later
