@@ -1431,7 +1431,7 @@ namespace SerialBootTool
                     break;
 
                 default:
-                    rxStr = "Unknown Server State 0x" + serverState.ToString("X2");
+                    rxStr = "Unknown Server State 0x" + ((int)serverState).ToString("X2");
                     break;
             }
 
