@@ -671,7 +671,7 @@ namespace SerialBootTool
             bool result = OpenClose_SerialPort();
             // This menu item is enabled only while the port is closed (see
             // UserInputBasedOnPortStatus), so this first toggle opens the port and the toggle at
-            // the end closes it again.
+            // the end closes it again; a port that did not open is not toggled again.
             if (result == true)
             {
                 // Only RF4CE and BLE send anything here, matching the families for which
@@ -703,8 +703,11 @@ namespace SerialBootTool
                 Thread.Sleep(50);
             }
 
-            // turn off port
-            OpenClose_SerialPort();
+            // turn off port, if the first toggle opened it
+            if (SharedAppObjs.serialMgr.IsPortOpen() == true)
+            {
+                OpenClose_SerialPort();
+            }
         }
 
         //-----------------------------------
