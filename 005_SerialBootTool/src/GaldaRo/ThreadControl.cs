@@ -33,7 +33,7 @@ namespace GaldaRo
         public EventWaitHandle eventPause = new AutoResetEvent(false);
 
         /// <summary>
-        /// Called by the worker as it starts.
+        /// Called by the worker as it starts, or by its starter before the thread starts.
         /// </summary>
         public void Init()
         {

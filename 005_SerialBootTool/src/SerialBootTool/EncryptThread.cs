@@ -28,8 +28,10 @@ namespace SerialBootTool
 
         public void Start()
         {
-            // The loop after Sleep(0) spins until IsAlive is true, so a caller can signal
-            // threadCtrl as soon as Start returns.
+            // The control flags are reset here, before the thread starts, so a caller can signal
+            // threadCtrl as soon as Start returns. The loop after Sleep(0) spins until IsAlive is
+            // true.
+            threadCtrl.Init();
             taskThread = new Thread(TaskThread);
             taskThread.Name = moduleName;
             taskThread.Start();
@@ -47,8 +49,6 @@ namespace SerialBootTool
             try
             {
                 bool done = false;
-                // Reset the exit flag
-                threadCtrl.Init();
 
                 SharedObjects.log.Write(Logging.MsgType.Debug, moduleName, "Starting Thread");
                 // Normally runs once. If a pause interrupts EncryptHandler, the loop comes back,

@@ -24,10 +24,12 @@ namespace SerialBootTool
         } //LoadThread()
         /// <summary>
         /// Blocks the caller in a busy spin until the new thread is alive, so the thread is running
-        /// before Start returns.
+        /// before Start returns. The control flags are reset before the thread starts, so a request
+        /// made as soon as Start returns is kept.
         /// </summary>
         public void Start()
         {
+            threadCtrl.Init();
             taskThread = new Thread(TaskThread);
             taskThread.Name = moduleName;
             taskThread.Start();
@@ -49,7 +51,6 @@ namespace SerialBootTool
             {
                 bool complete = false;
 
-                threadCtrl.Init();
                 SharedObjects.log.Write(Logging.MsgType.Debug, moduleName, "Starting Thread");
 
                 while (!complete)
