@@ -271,9 +271,10 @@ namespace SerialBootTool
                                 eventTimeout = ConfigData.loadTimeout;
 
                             // seqNum advances only here, with or without a progress callback.
-                            // Block 40 gives 1% and block 4000 gives 100%. The byte cast keeps
-                            // only the low 8 bits once seqNum/40 passes 255.
-                            percentComplete = (byte)(SharedAppObjs.sbControl.seqNum++ / 40);
+                            // Block 40 gives 1% and block 4000 gives 100%, where it stays for a
+                            // longer image (a 256 KB flash has 4096 blocks): the progress bar
+                            // takes no more.
+                            percentComplete = (byte)Math.Min(100, SharedAppObjs.sbControl.seqNum++ / 40);
                             if (ReportProgressCallback != null)
                             {
                                 // Only increases are reported, so the callback sees each
