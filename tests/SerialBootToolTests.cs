@@ -107,6 +107,7 @@ namespace Tests
         [InlineData("--rev 0")]
         [InlineData("--rev 1 --cc2538")]
         [InlineData("--rev 1")]
+        [InlineData("--rev 1 --max-data 96")]
         public void LoadWritesVerifiesAndEnablesTheImage(string device)
         {
             StartDevice(device);

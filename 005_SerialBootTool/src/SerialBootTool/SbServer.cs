@@ -961,7 +961,8 @@ namespace SerialBootTool
                 // ---------------------
                 // Verify Length
                 // ---------------------
-                if (length != sbControl.rwBufferLen && sbControl.deviceType != SbControl.DeviceType.CC2538)
+                // The last block is only what is left of the image, the length SendRead asked for.
+                if (length != Math.Min(sbControl.rwBufferLen, (uint)sbControl.xferData.Length - ByteAlign(sbControl.addrOffset)) && sbControl.deviceType != SbControl.DeviceType.CC2538)
                 {
                     string mBoxStr = "Verify Buffer Length Mismatch" + Environment.NewLine
                                         + "Address = 0x" + (address * 4).ToString("X8") + Environment.NewLine
