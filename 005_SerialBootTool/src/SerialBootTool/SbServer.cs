@@ -704,11 +704,6 @@ namespace SerialBootTool
                                         + " - Address Field Length = " + sbControl.addrFieldLen.ToString();
 
                     SharedObjects.log.Write(Logging.MsgType.Info, moduleName, logInfoStr);
-
-                    // ---------------
-                    // Signal Upcall
-                    // ---------------
-					SharedAppObjs.sbControl.sendDoneEvent.Set();
                 }
             }
 
@@ -732,6 +727,15 @@ namespace SerialBootTool
                 }
 
                 rc = true;
+
+                // ---------------
+                // Signal Upcall
+                // ---------------
+                // Only after the clamp above, so the first write is no longer than the rest.
+                if (sbControl.state == SbControl.ServerState.Handshake)
+                {
+                    SharedAppObjs.sbControl.sendDoneEvent.Set();
+                }
             }
 
             HandshakeError:
