@@ -169,6 +169,10 @@ namespace Tests
             Assert.True(success);
             byte[] expected = Image.Concat(Enumerable.Repeat((byte)0xFF, 1024 - Image.Length)).Select(b => (byte)(b ^ 0xA5)).ToArray();
             Assert.Equal(expected, c.encryptData.Cast<byte>());
+            // The Cancel button stops every thread it has started, this ended one too.
+            ((Thread)typeof(EncryptThread).GetField("taskThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(encrypt)).Join(5000);
+            encrypt.StopEncryptOperations();
+            Assert.Equal(SbControl.ServerState.Idle, c.state);
         }
 
         // Calls a handler of the form on its own thread, as a click does.

@@ -338,11 +338,12 @@ namespace SerialBootTool
 
         /// <summary>
         /// The state is set before the event so that the woken loop sees Cancel. ChangeState then
-        /// won't replace it.
+        /// won't replace it. A thread that has ended is left alone, so its Cancel cannot land on
+        /// another transfer or stay after it.
         /// </summary>
         public void StopEncryptOperations()
         {
-            if (taskThread != null)
+            if ((taskThread != null) && (taskThread.IsAlive == true))
             {
                 SharedAppObjs.sbControl.state = SbControl.ServerState.Cancel;
                 SharedAppObjs.sbControl.sendDoneEvent.Set();

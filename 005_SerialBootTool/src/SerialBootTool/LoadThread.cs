@@ -440,11 +440,12 @@ namespace SerialBootTool
         } //LoadHandler()
         /// <summary>
         /// Sets sendDoneEvent so the waiting loop wakes at once, but the Cancel state is kept
-        /// because ChangeState does nothing once the state is Cancel.
+        /// because ChangeState does nothing once the state is Cancel. A thread that has ended is
+        /// left alone, so its Cancel cannot land on another transfer or stay after it.
         /// </summary>
         public void StopLoadOperations()
         {
-            if (taskThread != null)
+            if ((taskThread != null) && (taskThread.IsAlive == true))
             {
                 SharedAppObjs.sbControl.state = SbControl.ServerState.Cancel;
                 SharedAppObjs.sbControl.sendDoneEvent.Set();
