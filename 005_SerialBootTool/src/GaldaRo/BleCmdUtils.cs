@@ -96,12 +96,11 @@ namespace GaldaRo
                                 // share the same array.
                                 txData.tag = bleMsg;
 
+                                status = true;
                                 if (TxDataQueueCallback != null)
                                 {
-                                    TxDataQueueCallback(txData);
+                                    status = TxDataQueueCallback(txData);
                                 }
-
-                                status = true;
                             }
                         }
                     }
