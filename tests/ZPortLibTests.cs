@@ -151,6 +151,8 @@ namespace Tests
                 rsp = zp.SendMsg(new EVTARIX.ZPI1.SYS_RESET(EVTARIX.ZPI1.SYS_RESET.RESET_TYPE.HARD), 1000);
                 Assert.Equal(ZPort.SEND_ERROR_CODE.NO_MATCHING_RESPONSE_MESSAGE, rsp.ErrorCode);
                 Assert.Null(rsp.ResponseObject);
+                for (int i = 0; i < 30 && zp.Resetting; i++)
+                    Thread.Sleep(100);
                 dev.Dispose();
                 Thread.Sleep(500);
                 Assert.Equal(ZPort.SEND_ERROR_CODE.COM_PORT_WRITE_ERROR, zp.SendMsg(new EVTARIX.ZPI2.SYS_VERSION()));
