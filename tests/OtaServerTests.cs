@@ -47,7 +47,7 @@ namespace Tests
 
         void Config(string from, string to)
         {
-            string xml = File.ReadAllText(Path.Combine(root, "004_GaldaRo/src/OtaServer/OtaServerConfig.xml"));
+            string xml = File.ReadAllText(Path.Combine(root, "OtaServer/OtaServerConfig.xml"));
             File.WriteAllText(Path.Combine(dir, "OtaServerConfig.xml"), xml.Replace(from, to));
         }
 

@@ -33,8 +33,8 @@ namespace Tests
             Start("python3", Path.Combine(root, "stubs/zpidevice.py") + " --serial " + dev);
 
             foreach (string f in new[] { "ping.zjs", "Local.xml" })
-                File.Copy(Path.Combine(root, "003_EVTARIXZScript/example", f), Path.Combine(Dir, f), true);
-            File.WriteAllText(Path.Combine(Dir, "Global.xml"), File.ReadAllText(Path.Combine(root, "003_EVTARIXZScript/example/Global.xml"))
+                File.Copy(Path.Combine(root, "ZScriptExample", f), Path.Combine(Dir, f), true);
+            File.WriteAllText(Path.Combine(Dir, "Global.xml"), File.ReadAllText(Path.Combine(root, "ZScriptExample/Global.xml"))
                 .Replace("/dev/ttyUSBzs", link));
         }
 
