@@ -7,8 +7,7 @@ using System.Reflection;
 using System.Text;
 using System.Globalization;
 using System.Text.RegularExpressions;
-using Diag = System.Diagnostics;
-using Diag2 = System.Diagnostics.Debug;
+using System.Diagnostics;
 using EVTARIX.ZPI1;
 
 namespace EVTARIX.ZPortLib
@@ -307,7 +306,7 @@ namespace EVTARIX.ZPortLib
 				}
 				catch( Exception exp )
 				{
-					Diag2.WriteLine( "ZPORTLIB -- Log: " + exp.ToString() );
+					Debug.WriteLine( "ZPORTLIB -- Log: " + exp.ToString() );
 				}
 			}
 #endif
@@ -417,7 +416,7 @@ namespace EVTARIX.ZPortLib
 				}
 				catch( Exception exp )
 				{
-					Diag2.WriteLine( "ZPORTLIB -- Log: " + exp.ToString() );
+					Debug.WriteLine( "ZPORTLIB -- Log: " + exp.ToString() );
 				}
 			}
 #endif
@@ -539,7 +538,7 @@ namespace EVTARIX.ZPortLib
 
 			if( OnMsgAvailHandler != null && isZBBoard )
 			{
-				Diag2.WriteLine( "ZPORTLIB -- RX (" + portName + "):" + eMsg.ID1.ToString() );
+				Debug.WriteLine( "ZPORTLIB -- RX (" + portName + "):" + eMsg.ID1.ToString() );
 	
 				Delegate []dels = OnMsgAvailHandler.GetInvocationList();
                 foreach( Delegate dele in dels )
@@ -571,7 +570,7 @@ namespace EVTARIX.ZPortLib
 
 			if( OnMsgAvailHandler != null && isZBBoard )
 			{
-				Diag2.WriteLine( "ZPORTLIB -- RX (" + portName + "):" + eMsg.ID2.ToString() );
+				Debug.WriteLine( "ZPORTLIB -- RX (" + portName + "):" + eMsg.ID2.ToString() );
 	
 				Delegate []dels = OnMsgAvailHandler.GetInvocationList();
                 foreach( Delegate dele in dels )
@@ -1189,7 +1188,7 @@ namespace EVTARIX.ZPortLib
 				}
 				catch(Exception e)
 				{
-					Diag2.WriteLine("ZPORTLIB -- Log: " + e.ToString() );
+					Debug.WriteLine("ZPORTLIB -- Log: " + e.ToString() );
 				}
 			}
 			return errCode;
@@ -1509,7 +1508,7 @@ namespace EVTARIX.ZPortLib
 				}
 				catch (Exception exp)
 				{
-                    Diag2.WriteLine( "ZPORTLIB -- TraceSender: " + exp.Message );
+                    Debug.WriteLine( "ZPORTLIB -- TraceSender: " + exp.Message );
                 }
 			}
 		}
