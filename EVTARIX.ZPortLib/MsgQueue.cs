@@ -926,7 +926,7 @@ namespace EVTARIX.ZPortLib
             }
 
             byte[] retAry = new byte[length];
-            Buffer.BlockCopy((Array)bfr, i, (Array)retAry, 0, length);
+            Buffer.BlockCopy(bfr, i, retAry, 0, length);
             i += length;
             return retAry;
         }

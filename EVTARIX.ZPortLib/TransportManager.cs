@@ -482,7 +482,7 @@ namespace EVTARIX.ZPortLib
 		public void ModifySettings(string portName, PortSettings pSettings)
 		{
 			// Unknown port names are ignored without any error.
-			if (portHandleList.Contains(portName) && ((SerialPort)portHandleList[portName]) != null)
+			if (portHandleList.Contains(portName) && portHandleList[portName] != null)
 			{
 				Debug.WriteLine("TransportManager::ModifySettings()-> Port " + portName);
 				try
@@ -508,7 +508,7 @@ namespace EVTARIX.ZPortLib
 			{
 				if (portHandleList.Contains(portName))
 				{
-					if ((SerialPort)portHandleList[portName] != null)
+					if (portHandleList[portName] != null)
 					{
 						Debug.WriteLine("TransportManager::CloseConnection()-> Close " + portName);
 						if (((SerialPort)portHandleList[portName]).IsOpen)

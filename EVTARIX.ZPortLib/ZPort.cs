@@ -526,11 +526,11 @@ namespace EVTARIX.ZPortLib
 			else if( eMsg.ID1 == MESSAGE_ID.ZAPP_STATUSQ_IND )
 			{
 				SYS_APP_MSG_RESPONSE appRsp = (SYS_APP_MSG_RESPONSE)eMsg.Message;
-				if( ((object)appRsp.Message).GetType().ToString().EndsWith( "ZLMSGID_STATUSQ_RESPONSE" ) )
+				if( appRsp.Message.GetType().ToString().EndsWith( "ZLMSGID_STATUSQ_RESPONSE" ) )
 				{
 					if( appRsp.SrcAddress == DONGLE_NWK_ADDR )
 					{
-						SYS_APP_MSG_RESPONSE.ZLMSGID_STATUSQ_RESPONSE rsq = (SYS_APP_MSG_RESPONSE.ZLMSGID_STATUSQ_RESPONSE)(object)appRsp.Message;
+						SYS_APP_MSG_RESPONSE.ZLMSGID_STATUSQ_RESPONSE rsq = (SYS_APP_MSG_RESPONSE.ZLMSGID_STATUSQ_RESPONSE)appRsp.Message;
 						msgQueue.OadProtocolVer = rsq.zlsqR_protocolVer;
 					}
 				}
@@ -1170,7 +1170,7 @@ namespace EVTARIX.ZPortLib
 			}
 
 			errCode = msgQueue.SendCommand( reqObj );
-			if( (ushort)errCode == (ushort)(SEND_ERROR_CODE.NO_ERROR) &&
+			if( errCode == SEND_ERROR_CODE.NO_ERROR &&
 				( logFile != null || OnTraceHandler != null ) )
 			{
 				try
