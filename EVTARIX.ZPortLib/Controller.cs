@@ -522,7 +522,7 @@ namespace EVTARIX.ZPortLib
                 else
                 {
                     // port is open during the scan, need to close it if it is not an embedded device
-                    Debug.WriteLine("Controller:AddNewDevicesFound()-> (not Zigbee) Closing Port " + scanner.ZPortObj.Name.ToString());
+                    Debug.WriteLine("Controller:AddNewDevicesFound()-> (not Zigbee) Closing Port " + scanner.ZPortObj.Name);
                     // Ports that showed no board are stopped every pass, because scanning leaves
                     // them open.
                     scanner.ZPortObj.Stop();

@@ -742,7 +742,7 @@ namespace EVTARIX.ZPortLib
 				// Close the port
                 try
                 {
-                    Debug.WriteLine("MsgQueue::StopQueue()-> Closing Port " + associatedPort.ToString());
+                    Debug.WriteLine("MsgQueue::StopQueue()-> Closing Port " + associatedPort);
                     transportManager.CloseConnection(associatedPort);
                     started = false;
                 }

@@ -737,11 +737,11 @@ namespace EVTARIX.ZPortLib
 					{
 						if( isHtmlFormat == true )
 						{
-							valueString = valueString + "<BR>&nbsp;&nbsp;&nbsp;&nbsp;" + info.Name.ToString() + ": ";
+							valueString = valueString + "<BR>&nbsp;&nbsp;&nbsp;&nbsp;" + info.Name + ": ";
 						}
 						else
 						{
-							valueString = valueString + "\n    " + info.Name.ToString() + ": ";
+							valueString = valueString + "\n    " + info.Name + ": ";
 						}
 
 						if( info.FieldType.Equals( Type.GetType( "System.Byte" ) ) )
