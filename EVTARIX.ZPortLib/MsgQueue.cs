@@ -406,8 +406,6 @@ namespace EVTARIX.ZPortLib
 
         private ZPort.SEND_ERROR_CODE AddLocMsg(ref ArrayList mainAL, string className, object locObj, ref ushort cID)
         {
-            ZPort.SEND_ERROR_CODE retVal = ZPort.SEND_ERROR_CODE.NO_ERROR;
-
 			// For location messages, the enum value from the nested type name becomes the cluster
 			// ID that the caller patches into the header.
 			string tmpLocMsgParseStr = locObj.GetType().ToString().Remove(0, className.Length + 1);
@@ -422,8 +420,7 @@ namespace EVTARIX.ZPortLib
 					cID = AddLocMsgID2(tmpLocMsgParseStr);
 				}
 			}
-            retVal = MakePayloadBfr(locObj, ref mainAL, true);
-            return retVal;
+            return MakePayloadBfr(locObj, ref mainAL, true);
         }
 
         private ZPort.SEND_ERROR_CODE AddSysAppMsg(ref ArrayList mainAL, byte endpoint, FieldInfo fldInfo, object obj, uint preVal, ref ushort clusterID)
@@ -1131,9 +1128,7 @@ namespace EVTARIX.ZPortLib
                 {
                     if (Enum.GetUnderlyingType(fldInfo.FieldType.UnderlyingSystemType).Equals(Type.GetType("System.Byte")))
                     {
-						object o = null;
-						o = Enum.ToObject(fldInfo.FieldType, packetData[index++]);
-                        fldInfo.SetValue(rspObj, o);
+                        fldInfo.SetValue(rspObj, Enum.ToObject(fldInfo.FieldType, packetData[index++]));
                     }
                     else if (Enum.GetUnderlyingType(fldInfo.FieldType.UnderlyingSystemType).Equals(Type.GetType("System.UInt16")))
                     {
