@@ -395,11 +395,11 @@ namespace EVTARIX.ZPortLib
             return retVal;
         }
 
-        private ushort AddLocMsgID1(string objName)
+        private ushort GetLocMsgID1(string objName)
         {
             return (ushort)(EVTARIX.ZPI1.SYS_APP_MSG.LOC_REQ_MESSAGE_ID)Enum.Parse(typeof(EVTARIX.ZPI1.SYS_APP_MSG.LOC_REQ_MESSAGE_ID), objName, true);
         }
-        private ushort AddLocMsgID2(string objName)
+        private ushort GetLocMsgID2(string objName)
         {
             return (ushort)(EVTARIX.ZPI2.APP_MSG.LOC_REQ_MESSAGE_ID)Enum.Parse(typeof(EVTARIX.ZPI2.APP_MSG.LOC_REQ_MESSAGE_ID), objName, true);
         }
@@ -411,13 +411,13 @@ namespace EVTARIX.ZPortLib
 			string tmpLocMsgParseStr = locObj.GetType().ToString().Remove(0, className.Length + 1);
 			if (mtVer == ZPort.SpiFormatVersion.SPI_VER1)
 			{
-				cID = AddLocMsgID1(tmpLocMsgParseStr);
+				cID = GetLocMsgID1(tmpLocMsgParseStr);
 			}
 			else
 			{
 				if (mtVer == ZPort.SpiFormatVersion.SPI_VER2)
 				{
-					cID = AddLocMsgID2(tmpLocMsgParseStr);
+					cID = GetLocMsgID2(tmpLocMsgParseStr);
 				}
 			}
             return MakePayloadBfr(locObj, ref mainAL, true);
