@@ -289,43 +289,43 @@ namespace EVTARIX.ZPortLib
 
         private void AddByteArray(ref ArrayList mainAL, FieldInfo fldInfo, object obj, uint preVal)
         {
-            byte[] tmpObjPathAry = (byte[])fldInfo.GetValue(obj);
+            byte[] values = (byte[])fldInfo.GetValue(obj);
             int arrayLength;
-            if (tmpObjPathAry != null)
+            if (values != null)
             {
-                arrayLength = tmpObjPathAry.Length;
+                arrayLength = values.Length;
                 // An array of 255 or more elements marks a variable-length field. Only preVal
                 // elements are sent, where preVal is the last byte field written before it. For
                 // example, a length byte of 20 followed by a 255-byte array sends 20 bytes. A null
                 // array adds nothing.
-                if (tmpObjPathAry.Length >= VARIABLE_FIELD_LENGTH) // per SPI doc length of variable fields will be set to 255
+                if (values.Length >= VARIABLE_FIELD_LENGTH) // per SPI doc length of variable fields will be set to 255
                 {
                     arrayLength = (int)preVal;
                 }
                 for (int i = 0; i < arrayLength; i++)
                 {
-                    mainAL.Add(tmpObjPathAry[i]);
+                    mainAL.Add(values[i]);
                 }
             }
         }
 
         private void AddUInt16Array(ref ArrayList mainAL, FieldInfo fldInfo, object obj, uint preVal, bool swap)
         {
-            ushort[] tmpObjPathAry = (ushort[])fldInfo.GetValue(obj);
+            ushort[] values = (ushort[])fldInfo.GetValue(obj);
             int arrayLength;
 
-            if (tmpObjPathAry != null)
+            if (values != null)
             {
-                arrayLength = tmpObjPathAry.Length;
+                arrayLength = values.Length;
                 // The variable-length rule is the same as for byte arrays, but each element takes
                 // two bytes, so preVal 4 adds 8 bytes.
-                if (tmpObjPathAry.Length >= VARIABLE_FIELD_LENGTH) // per SPI doc length of variable fields will be set to 255
+                if (values.Length >= VARIABLE_FIELD_LENGTH) // per SPI doc length of variable fields will be set to 255
                 {
                     arrayLength = (int)preVal;
                 }
                 for (int i = 0; i < arrayLength; i++)
                 {
-                    AddUInt16(ref mainAL, tmpObjPathAry[i], swap);
+                    AddUInt16(ref mainAL, values[i], swap);
                 }
             }
         }
@@ -427,7 +427,7 @@ namespace EVTARIX.ZPortLib
         {
             ZPort.SEND_ERROR_CODE retVal = ZPort.SEND_ERROR_CODE.NO_ERROR;
 
-            string tmpStr = obj.GetType().ToString();
+            string typeName = obj.GetType().ToString();
 
             object fldInfoVal = fldInfo.GetValue(obj);
 
@@ -445,10 +445,10 @@ namespace EVTARIX.ZPortLib
                     {
                         case ENDPOINT_OAD:
                             clusterID = OAD_CLUSTERID;
-                            retVal = AddOadMsg(ref mainAL, tmpStr, fldInfoVal);
+                            retVal = AddOadMsg(ref mainAL, typeName, fldInfoVal);
                             break;
                         case ENDPOINT_LOCATION_DONGLE:
-                            retVal = AddLocMsg(ref mainAL, tmpStr, fldInfoVal, ref clusterID);
+                            retVal = AddLocMsg(ref mainAL, typeName, fldInfoVal, ref clusterID);
                             break;
                         default:
                             OnMsgQueueError(new ErrorEventArgs(new Exception("Invalid message found in SYS_APP_MSG")));
@@ -463,13 +463,13 @@ namespace EVTARIX.ZPortLib
         private ZPort.SEND_ERROR_CODE AddObject(ref ArrayList mainAL, FieldInfo fldInfo, object obj, uint preVal, bool swap)
         {
             ZPort.SEND_ERROR_CODE retVal;
-            string tmpStr = obj.GetType().ToString();
+            string typeName = obj.GetType().ToString();
             object fieldInfoVal = fldInfo.GetValue(obj);
 
             // An APP_MSG payload has a fixed header: the endpoint at byte 0, the cluster ID at
             // bytes 4–5 and the length at byte 6. These must already be in mainAL before the body
             // is added.
-            if (tmpStr.EndsWith("APP_MSG"))
+            if (typeName.EndsWith("APP_MSG"))
             {
                 // This stays 0 unless the body sets a cluster ID, and 0 means the header is left
                 // untouched.
@@ -967,11 +967,11 @@ namespace EVTARIX.ZPortLib
             object sysAppMsg;
             Type t;
 			Type rspObjType = rspObj.GetType();			
-            string fldInfoType = rspObjType.ToString();
+            string rspTypeName = rspObjType.ToString();
 
             // For APP_MSG responses, the body type depends on the source endpoint. OAD takes the
             // next packet byte as its sub-message ID. Location uses the cluster ID read earlier.
-            if (fldInfoType.EndsWith("APP_MSG_RESPONSE"))
+            if (rspTypeName.EndsWith("APP_MSG_RESPONSE"))
             {
                 switch (ep)
                 {
@@ -1009,8 +1009,8 @@ namespace EVTARIX.ZPortLib
                 {
                     // The nested response class is named after the enum member. The true argument
                     // makes an unknown name throw, which OnDataAvail reports.
-                    t = assembly.GetType(fldInfoType + "+" + origCmdName, true);
-                    sysAppMsg = assembly.CreateInstance(fldInfoType + "+" + origCmdName);
+                    t = assembly.GetType(rspTypeName + "+" + origCmdName, true);
+                    sysAppMsg = assembly.CreateInstance(rspTypeName + "+" + origCmdName);
                     swap = false;    // do not reverse oad or location byte array
                 }
                 else
@@ -1067,7 +1067,7 @@ namespace EVTARIX.ZPortLib
 
         private void PopulateRspObj(ref object rspObj, FieldInfo[] fieldInfo, byte[] packetData, ref int index, bool doSwap)
         {
-            int tempVal = 0;
+            int preVal = 0;
             // The OAD endpoint is only a default. The byte read at index 3 of an APP_MSG_RESPONSE
             // replaces it.
             byte origSouceEp = ENDPOINT_OAD;     // initialize to avoid CS0165
@@ -1088,7 +1088,7 @@ namespace EVTARIX.ZPortLib
                         origSouceEp = packetData[index];
                         doSwap = false;   // do not reverse oad message
                     }
-                    fldInfo.SetValue(rspObj, GetByte(packetData, ref tempVal, ref index));
+                    fldInfo.SetValue(rspObj, GetByte(packetData, ref preVal, ref index));
                 }
                 else if (fldInfo.FieldType.Equals(Type.GetType("System.UInt16")))
                 {
@@ -1111,18 +1111,18 @@ namespace EVTARIX.ZPortLib
                 }
                 else if (fldInfo.FieldType.Equals(Type.GetType("System.Byte[]")))
                 {
-					fldInfo.SetValue(rspObj, GetBytes(packetData, fldInfo.GetValue(rspObj), ref index, tempVal));
+					fldInfo.SetValue(rspObj, GetBytes(packetData, fldInfo.GetValue(rspObj), ref index, preVal));
                     // The count byte applies only to the array directly after it.
-                    tempVal = 0;
+                    preVal = 0;
                 }
                 else if (fldInfo.FieldType.Equals(Type.GetType("System.UInt16[]")))
                 {
-                    fldInfo.SetValue(rspObj, GetUInt16s(packetData, fldInfo.GetValue(rspObj), ref index, tempVal, doSwap));
-                    tempVal = 0;
+                    fldInfo.SetValue(rspObj, GetUInt16s(packetData, fldInfo.GetValue(rspObj), ref index, preVal, doSwap));
+                    preVal = 0;
                 }
                 else if (fldInfo.FieldType.Equals(Type.GetType("System.Object")))
                 {
-                    fldInfo.SetValue(rspObj, GetObject(packetData, fldInfo, rspObj, ref index, origSouceEp, locClusterID, tempVal, doSwap));
+                    fldInfo.SetValue(rspObj, GetObject(packetData, fldInfo, rspObj, ref index, origSouceEp, locClusterID, preVal, doSwap));
                 }
                 else if (fldInfo.FieldType.BaseType.Equals(Type.GetType("System.Enum")))
                 {
@@ -1142,7 +1142,7 @@ namespace EVTARIX.ZPortLib
                 else if (fldInfo.FieldType.BaseType.Equals(Type.GetType("System.Array")))
                 {
                     // Arrays of objects use the last byte read as the element count.
-                    fldInfo.SetValue(rspObj, GetObjectArray(packetData, fldInfo, tempVal, ref index, doSwap));
+                    fldInfo.SetValue(rspObj, GetObjectArray(packetData, fldInfo, preVal, ref index, doSwap));
                 }
                 else
                 {
