@@ -588,11 +588,11 @@ namespace EVTARIX.ZPortLib
 		/// <summary>
 		/// Tracing handler to write out SPI messages exchanged.
 		/// </summary>
-		/// <param name="idDec">Decimal version of a trace message ID.</param>
-		/// <param name="hex">Hex version of a trace message ID.</param>
+		/// <param name="idName">Name of a trace message ID.</param>
+		/// <param name="idHex">Hex version of a trace message ID.</param>
 		/// <param name="msg">A trace message object.</param>
 		/// <param name="type">The type of incoming or outgoing trace message.</param>
-		private void WriteTrace(String idDec, String idHex, Object msg, MESSAGE_TYPE type)
+		private void WriteTrace(String idName, String idHex, Object msg, MESSAGE_TYPE type)
 		{
 			if( isScanning ) return;
 			String strHTML, strTxt;
@@ -612,8 +612,8 @@ namespace EVTARIX.ZPortLib
 			IFormatProvider ifp = CultureInfo.InvariantCulture;
 			strHTML += "<b>" + currTime.ToString( "HH:mm:ss.FF", ifp ) +
 					" " + portName +
-				"</b> " + idDec + " (0x" + idHex + ")";
-			strTxt += currTime.ToString( "HH:mm:ss.FF", ifp ) + " " + portName + " " + idDec +
+				"</b> " + idName + " (0x" + idHex + ")";
+			strTxt += currTime.ToString( "HH:mm:ss.FF", ifp ) + " " + portName + " " + idName +
 				" (0x" + idHex + ")";
 
 			strHTML += GetFieldValue( msg, true, 0 );
@@ -1177,13 +1177,13 @@ namespace EVTARIX.ZPortLib
 				{
 					if( msgQueue.MtVer == SpiFormatVersion.SPI_VER1 )
 					{
-						MESSAGE_ID tmp = (MESSAGE_ID)msgQueue.GetCmdID1(reqObj);
-						WriteTrace( tmp.ToString(), ((int)tmp).ToString("X4"), reqObj, MESSAGE_TYPE.OUTGOING );
+						MESSAGE_ID msgID = (MESSAGE_ID)msgQueue.GetCmdID1(reqObj);
+						WriteTrace( msgID.ToString(), ((int)msgID).ToString("X4"), reqObj, MESSAGE_TYPE.OUTGOING );
 					}
 					else
 					{
-						ZPI2.MESSAGE_ID tmp = (ZPI2.MESSAGE_ID)msgQueue.GetCmdID2(reqObj);
-						WriteTrace( tmp.ToString(), ((int)tmp).ToString("X4"), reqObj, MESSAGE_TYPE.OUTGOING );
+						ZPI2.MESSAGE_ID msgID = (ZPI2.MESSAGE_ID)msgQueue.GetCmdID2(reqObj);
+						WriteTrace( msgID.ToString(), ((int)msgID).ToString("X4"), reqObj, MESSAGE_TYPE.OUTGOING );
 					}
 				}
 				catch(Exception e)
