@@ -236,12 +236,12 @@ namespace EVTARIX.ZPortLib
             get
             {
                 int i = 0;
-                ArrayList AL = portManager.PortList;
+                ArrayList ports = portManager.PortList;
                 // This returns a copy, so callers cannot change portManager's list.
-                string[] PL = new string[AL.Count];
-                foreach ( string s in AL )
-                    PL[i++] = s;
-                return PL;
+                string[] names = new string[ports.Count];
+                foreach ( string s in ports )
+                    names[i++] = s;
+                return names;
             }
         }
 
