@@ -207,7 +207,7 @@ namespace EVTARIX.ZPortLib
         {
             int start = 0;
             bool found = false;
-            bool packetFoundSmth = false;
+            bool stopScan = false;
 
             //are we in a packet, if we are we need to see that we don't roll over and miss packet and
             // get out of whack.
@@ -224,7 +224,7 @@ namespace EVTARIX.ZPortLib
             }
 
             // while there are bytes to process
-            while (!packetFoundSmth)
+            while (!stopScan)
             {
                 // we have enough to read next packet header
                 if ((totalCnt - start) >= MIN_PACKET_LEN && totalCnt > 0)
@@ -245,7 +245,7 @@ namespace EVTARIX.ZPortLib
                             if (CalculateFCS(dataBfr, start + DATA_START_INDEX,  currPacketLen - PACKET_WRAPPER_SIZE) == dataBfr[start + currPacketLen -1])
                             {
                                 found = true;
-                                packetFoundSmth = true;
+                                stopScan = true;
                                 if (!isKnownFmt)
                                 {
                                     isKnownFmt = true;
@@ -260,7 +260,7 @@ namespace EVTARIX.ZPortLib
                         {
                             //have header but not complete packet
                             //stay out here, it could be we have some valid packets after
-                            packetFoundSmth = true;
+                            stopScan = true;
 
                             //we are incomplete
                             incomplete = true;
@@ -271,12 +271,12 @@ namespace EVTARIX.ZPortLib
                 {
                     //not enough bytes left in buffer 
                     //leave and the rest should be in the next packet
-                    packetFoundSmth = true;
+                    stopScan = true;
 
                     //we are not incomplete (should be a new packet)
                     incomplete = false;
                 }
-                if (!packetFoundSmth)
+                if (!stopScan)
                 {
                     start++;
                 }
