@@ -647,7 +647,7 @@ namespace EVTARIX.ZPortLib
 		{
 			if( byteArray != null )
 			{
-				if( byteArray.Length < 0xFF )
+				if( byteArray.Length < MsgQueue.VARIABLE_FIELD_LENGTH )
 				{
 					arrayLen = (byte)byteArray.Length;
 				}
@@ -777,7 +777,7 @@ namespace EVTARIX.ZPortLib
 							if( uint16Array != null )
 							{
 								int outLen = uint16Array.Length;
-								if( outLen >= 0xFF )
+								if( outLen >= MsgQueue.VARIABLE_FIELD_LENGTH )
 								{
 									outLen = arrayOutLen;
 								}
