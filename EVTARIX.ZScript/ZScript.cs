@@ -65,7 +65,7 @@ namespace EVTARIX.ZScript
 		private static ListDictionary srcFiles;
     private ZPortLib.Controller zportLib;
 		private StreamWriter traceFile, transferFile;
-		private int	timout;
+		private int	timeout;
     private bool isAborted = false;
     private DateTime transTS;
     private bool isPaused = false;
@@ -81,7 +81,7 @@ namespace EVTARIX.ZScript
 			varList = new ListDictionary();
 			srcFiles = new ListDictionary();
 			outPath = Environment.CurrentDirectory;
-			timout = TIMEOUT_INTERVAL * RESPONSE_WAIT;
+			timeout = TIMEOUT_INTERVAL * RESPONSE_WAIT;
 			localCfgLoaded = false;
 		} // END ZScript
 		#endregion Constructor
@@ -1426,7 +1426,7 @@ namespace EVTARIX.ZScript
         // transTS is refreshed on every send and every received message, so this is an inactivity
         // timeout, not a total run time. The default is TIMEOUT_INTERVAL * RESPONSE_WAIT = 5 *
         // 1000 = 5000 ms. No timeout is counted while the script core is paused.
-        if ((DateTime.Now.Subtract(transTS).TotalMilliseconds > timout) && fScriptCore.IsPaused == false)
+        if ((DateTime.Now.Subtract(transTS).TotalMilliseconds > timeout) && fScriptCore.IsPaused == false)
 				{
 					if (resetAfter == true)
 					{
@@ -1676,7 +1676,7 @@ namespace EVTARIX.ZScript
       if (nodeList.Count > 0)
       {
         // The configured Timeout is in seconds. For example, 30 becomes 30 * 1000 = 30000 ms.
-        timout = ((int)ReadNumber(nodeList[0]) * RESPONSE_WAIT);
+        timeout = ((int)ReadNumber(nodeList[0]) * RESPONSE_WAIT);
       }
 
       try
