@@ -1526,10 +1526,10 @@ namespace EVTARIX.ZScript
 			
 				foreach(Match m in includes)
 				{
-					string s = m.ToString();
+					string statement = m.ToString();
 					// Takes the text between the first pair of quotes in the matched include
 					// statement.
-					string fn = s.Substring(s.IndexOf("\"") + 1);
+					string fn = statement.Substring(statement.IndexOf("\"") + 1);
 					fn = fn.Substring(0, fn.IndexOf("\""));
 					// Include paths are resolved relative to the directory of the including file,
 					// not the working directory.
@@ -1540,7 +1540,7 @@ namespace EVTARIX.ZScript
 					if (srcFiles.Contains(fn) == false)
 					{
 						// The included file starts at the include's line in the merged source.
-						FileInfo includeFInfo = GetSrcCode(fn, startsAt + FileInfo.GetLineNumber(src, s) - 1);
+						FileInfo includeFInfo = GetSrcCode(fn, startsAt + FileInfo.GetLineNumber(src, statement) - 1);
 
 						if (includeFInfo == null)
 						{
@@ -1559,7 +1559,7 @@ namespace EVTARIX.ZScript
 
 						// Replace swaps every occurrence of this exact include text, not just the
 						// matched one.
-						src = src.Replace(s, includeFInfo.SourceCode);
+						src = src.Replace(statement, includeFInfo.SourceCode);
 						if (fInfo.IncludeList.Contains(fn) == false)
 						{
 							fInfo.IncludeList.Add(fn, includeFInfo);
@@ -1696,25 +1696,25 @@ namespace EVTARIX.ZScript
       }
 
         // Only the first DeviceList element is read. Each child is one device.
-        foreach (XmlNode dl in nodeList[0])
+        foreach (XmlNode devNode in nodeList[0])
         {
             try
             {
-                string sysCom = dl.SelectSingleNode("Connection").InnerText;
+                string sysCom = devNode.SelectSingleNode("Connection").InnerText;
 
-                if (devInfoList.Contains(dl.SelectSingleNode("ID").InnerText) == false)
+                if (devInfoList.Contains(devNode.SelectSingleNode("ID").InnerText) == false)
                 {
-                  DeviceConfig dConfig = new DeviceConfig(null, dl.SelectSingleNode("ID").InnerText, 
-                    dl.SelectSingleNode("Connection").InnerText, 
+                  DeviceConfig dConfig = new DeviceConfig(null, devNode.SelectSingleNode("ID").InnerText, 
+                    devNode.SelectSingleNode("Connection").InnerText, 
                     (EVTARIX.ZPI1.SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_TYPE)Enum.Parse(typeof(EVTARIX.ZPI1.SYS_GET_DEVICE_INFO_RESPONSE.DEVICE_TYPE), 
-                    dl.SelectSingleNode("DeviceType").InnerText,
-                    true), MakeComSettingsObj(dl.SelectSingleNode("Connection").InnerText, dl)); //DO NOT CHANGE THIS cast
+                    devNode.SelectSingleNode("DeviceType").InnerText,
+                    true), MakeComSettingsObj(devNode.SelectSingleNode("Connection").InnerText, devNode)); //DO NOT CHANGE THIS cast
 
-                  devInfoList.Add(dl.SelectSingleNode("ID").InnerText, dConfig);
+                  devInfoList.Add(devNode.SelectSingleNode("ID").InnerText, dConfig);
                 }
                 else
                 {
-                    errorMsg = dl.SelectSingleNode("ID").InnerText + " has already been assigned to " + ((DeviceConfig)devInfoList[dl.SelectSingleNode("ID").InnerText]).Connection;
+                    errorMsg = devNode.SelectSingleNode("ID").InnerText + " has already been assigned to " + ((DeviceConfig)devInfoList[devNode.SelectSingleNode("ID").InnerText]).Connection;
                   return (TEST_RESULT.READ_CONFIG_ERROR);
                 }
             }
@@ -2004,7 +2004,7 @@ namespace EVTARIX.ZScript
 
 		private TEST_RESULT LoadLocalConfig(string localCfgName, string cfgID)
 		{
-			XmlNodeList nodeList1 = null;
+			XmlNodeList nodeList = null;
 
 			//Make sure file exists
 			if (File.Exists(localCfgName) == false)
@@ -2015,7 +2015,7 @@ namespace EVTARIX.ZScript
 
 			try
 			{
-        nodeList1 = LoadXMLFile(localCfgName, LOCAL_TESTCFG_NAME);
+        nodeList = LoadXMLFile(localCfgName, LOCAL_TESTCFG_NAME);
 			}
 			catch (Exception e)
 			{
@@ -2024,12 +2024,12 @@ namespace EVTARIX.ZScript
 			}
 
 			// Determine if file contained any test config
-      if (nodeList1.Count > 0)
+      if (nodeList.Count > 0)
       {
         // If the user wants a specific config.
         if (cfgID != "")
         {
-          foreach(XmlNode nd in nodeList1)
+          foreach(XmlNode nd in nodeList)
           {
             if (nd.SelectSingleNode("ConfigID").InnerText == cfgID)
             {
@@ -2044,7 +2044,7 @@ namespace EVTARIX.ZScript
         else 
         {
           //Use first configuration listed in Local.
-          return(ReadLocalConfig(nodeList1[0]));
+          return(ReadLocalConfig(nodeList[0]));
         }
       }
 			
