@@ -461,10 +461,9 @@ namespace EVTARIX.ZScript
 					vsarefitem.AssemblyName = Environment.CurrentDirectory + "\\EVTARIX.ZPI.dll";
 					
 					// Lastly, create a global item to access the script object of our host.
-					IVsaGlobalItem global = null;
 					// The name "ZEngine" must match the name VsaSite.GetGlobalInstance checks.
 					// That is how scripts reach this Core instance.
-					global = (IVsaGlobalItem) fVSAEngine.Items.CreateItem( "ZEngine", VsaItemType.AppGlobal, VsaItemFlag.None);
+					fVSAEngine.Items.CreateItem( "ZEngine", VsaItemType.AppGlobal, VsaItemFlag.None);
 				}
 				catch
 				{
@@ -1488,7 +1487,6 @@ namespace EVTARIX.ZScript
 		private MatchCollection GetIncludes(string src)
 		{
 			Regex commentRemover;
-			MatchCollection msc;
 
 			// Two regexes to remove comments since single and dualine comment styles differ
 			commentRemover = new Regex("//.*");
@@ -1499,9 +1497,8 @@ namespace EVTARIX.ZScript
 			// Requires at least one space after "include", a quoted name on one line, and a
 			// trailing semicolon.
 			Regex re = new Regex("include +\"[^\r\n]+\";");
-			msc = re.Matches(src);
 
-			return (msc);
+			return (re.Matches(src));
 		}
 
 
@@ -1600,9 +1597,8 @@ namespace EVTARIX.ZScript
 			xmlDoc.Load(XMLFile);
 
 			XmlElement root    = xmlDoc.DocumentElement;
-			XmlNodeList nodeLst = root.GetElementsByTagName(xmlEntryName);
 
-			return nodeLst;
+			return root.GetElementsByTagName(xmlEntryName);
 		} // END LoadXMLFile
 
 
