@@ -103,7 +103,7 @@ namespace EVTARIX.ZScript
 				fileName = fName;
 				startsAt = start;
 				IncludeList = new ListDictionary();
-			}// END FileHelper
+			}// END FileInfo
       #endregion 
 
       #region Public Properties
@@ -179,7 +179,7 @@ namespace EVTARIX.ZScript
 				}
 				
 				return null;
-			} //END GetLineAt
+			} //END GetSrcAtLine
 			#endregion
 
       #region Private Methods
@@ -1723,7 +1723,7 @@ namespace EVTARIX.ZScript
         }
 
       return TEST_RESULT.PASSED;
-    } // END LoadConfig
+    } // END LoadGlobalConfig
 
 
     private EVTARIX.ZPortLib.PortSettings.DataBitsValue StringToDataBits(string sDataBits)
@@ -1951,7 +1951,7 @@ namespace EVTARIX.ZScript
 		/// This method must also replace the ZPort ID with the friendly ID from
 		/// the Global Config file.
 		/// </remarks>
-		/// <param name="sender">The ZPort raising the event.</param>
+		/// <param name="zp">The ZPort raising the event.</param>
 		/// <param name="transferMsgHtml">A reference to the HTML text that was created by the ZPort.</param>
 		/// <param name="transferMsgTxt">A reference to the plain text that was created by the ZPort.</param>
 		/// <returns>Void.</returns>	
