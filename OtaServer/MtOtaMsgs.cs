@@ -933,22 +933,22 @@ namespace OtaServer
 
                     int msgIdx = 0;
 
-                    Byte numPanBytes =
+                    Byte numNetworks =
                         dataUtils.Unload8Bits(data, ref msgIdx, out parseError);
                     if (!parseError)
                     {
                         // The reported network count is capped at 16, so a larger count byte reads
                         // at most 16 entries. For example, a count of 20 parses only the first 16.
-                        if (numPanBytes > MT_MAX_DISC_NETWORKS)
+                        if (numNetworks > MT_MAX_DISC_NETWORKS)
                         {
-                            numPanBytes = MT_MAX_DISC_NETWORKS;
+                            numNetworks = MT_MAX_DISC_NETWORKS;
                         }
 
                         // Each entry is 9 bytes: PAN id (2), then channel, beacon order,
                         // superframe order, router capacity, device capacity, version and stack
                         // profile (1 each). A short payload stops the loop at the first field that
                         // is missing.
-                        for (int i = 0; i < numPanBytes; i++)
+                        for (int i = 0; i < numNetworks; i++)
                         {
                             PanInfo panInfoRx = new PanInfo();
                             panInfoRx.panId =
@@ -2830,7 +2830,7 @@ namespace OtaServer
                 {
                     // Local Copies Of Updated Group Fields
                     int imageSize = 0;
-                    Byte status = 0;
+                    Byte blockLen = 0;
                     // The return code defaults to "no image". It changes only to success when
                     // bytes were read, or to abort.
                     Byte retValue = (Byte)OtaCommon.OTA_IMG_RSP_STATUS.otaNoImageAvailable;
@@ -2846,11 +2846,11 @@ namespace OtaServer
                             // for the return code (1 byte), offset (4 bytes) and length (1 byte),
                             // which are loaded below in that order. If the header fields change
                             // size, this value must change with them.
-                            status = GetImageBlockCallback(fileReadRspTx.fileId, fileReadRspTx.offset, ref mtDataPacket, msgIdx + 6, fileReadRspTx.reqLen);
+                            blockLen = GetImageBlockCallback(fileReadRspTx.fileId, fileReadRspTx.offset, ref mtDataPacket, msgIdx + 6, fileReadRspTx.reqLen);
                         }
                         else
                         {
-                            status = 0;
+                            blockLen = 0;
                         }
                         // The image size is fetched only to report progress to the GUI. It is not
                         // sent in this reply.
@@ -2866,7 +2866,7 @@ namespace OtaServer
                         // The block callback returns the number of bytes it supplied. Zero means
                         // no data, so the reply keeps the "no image available" code and sends
                         // length 0.
-                        if (status != 0)
+                        if (blockLen != 0)
                         {
                             // Return Code
                             retValue = (Byte)OtaCommon.OTA_IMG_RSP_STATUS.otaSuccess;
@@ -2880,7 +2880,7 @@ namespace OtaServer
                         // the offset in the caller's object, and the log text and the abort
                         // callback below will show 0.
                         fileReadRspTx.offset = 0;
-                        status = 0;
+                        blockLen = 0;
                     }
 
                     // Return Code
@@ -2893,14 +2893,14 @@ namespace OtaServer
                         if (!parseError)
                         {
                             // Send Data Length Or 0 Inside Of Getimageblock()
-                            dataUtils.Load8Bits(ref mtDataPacket, ref msgIdx, status, out parseError);
+                            dataUtils.Load8Bits(ref mtDataPacket, ref msgIdx, blockLen, out parseError);
                             if (!parseError)
                             {
                                 // Log Sucessful Data Packets
                                 if (retValue == (Byte)OtaCommon.OTA_IMG_RSP_STATUS.otaSuccess &&
                                     ReadIndicationCallback != null)
                                 {
-                                    ReadIndicationCallback(fileReadRspTx, status, (UInt32)imageSize);
+                                    ReadIndicationCallback(fileReadRspTx, blockLen, (UInt32)imageSize);
                                 }
 
                                 Byte[] dataBytes = (Byte[])mtDataPacket.ToArray(typeof(Byte));

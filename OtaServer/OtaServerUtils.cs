@@ -728,13 +728,13 @@ namespace OtaServer
         {
             bool result = true;
 
-            GaldaRo.MtCmds.Util.CallbackSubCmd.Tx callBkSubRx = new GaldaRo.MtCmds.Util.CallbackSubCmd.Tx();
-            callBkSubRx.commandId = 0x0300;
+            GaldaRo.MtCmds.Util.CallbackSubCmd.Tx subscribeTx = new GaldaRo.MtCmds.Util.CallbackSubCmd.Tx();
+            subscribeTx.commandId = 0x0300;
             // Convert.ToByte(true) is 1, so action is sent as 1.
-            callBkSubRx.action = Convert.ToByte(true);
+            subscribeTx.action = Convert.ToByte(true);
 
             // Only a true result here lets the discovery request below be sent.
-            result = SharedAppObjs.mtOtaMsgs.MtSubscribeCallback(callBkSubRx);
+            result = SharedAppObjs.mtOtaMsgs.MtSubscribeCallback(subscribeTx);
     
             // The value set at the top of the method is always overwritten before this test, so it
             // is never the one returned.
