@@ -558,7 +558,7 @@ namespace OtaServer
             if ((mtMsg.cmd == (byte)SharedAppObjs.ZAppMtSysAppCmdIds.MT_APP_MSG))
             {
                 // Verify Synchronous Response Type For The App Subsystem
-                byte msgVerify = 0x60 | (byte)MtRpcSysId.MT_RPC_SYS_APP;
+                byte msgVerify = (byte)MtRpc.CmdType.MT_RPC_CMD_SRSP | (byte)MtRpcSysId.MT_RPC_SYS_APP;
                 // The mask 0x60 | 0x09 gives 0x69, and the test passes for any type byte that has
                 // all of those bits set. A one-byte payload here is taken as the quick synchronous
                 // reply, not as an indication carrying a sub-command.
@@ -1650,7 +1650,7 @@ namespace OtaServer
                                 {
                                     // The IEEE address is read as 8 raw bytes after the hardware
                                     // version.
-                                    getImgRx.ieee = new Byte[8];
+                                    getImgRx.ieee = new Byte[ZComDef.Z_EXTADDR_LEN];
                                     dataUtils.UnloadDataBytes(data, getImgRx.ieee.Length, ref msgIdx,
                                         out getImgRx.ieee, out parseError);
                                     if (!parseError)
@@ -2376,9 +2376,9 @@ namespace OtaServer
                 // No more than 7 attribute ids are sent. A larger count is clamped here, which
                 // also changes the caller's object. attrId must hold at least numAttr entries, or
                 // indexing throws and the catch block reports the failure.
-                if (readAttributeReqTx.numAttr > 7)
+                if (readAttributeReqTx.numAttr > OtaCommon.OTA_APP_MAX_ATTRIBUTES)
                 {
-                    readAttributeReqTx.numAttr = 7;
+                    readAttributeReqTx.numAttr = OtaCommon.OTA_APP_MAX_ATTRIBUTES;
                 }
 
                 // The wire layout is type, command, destination, endpoint, cluster, count, then
@@ -3083,7 +3083,7 @@ namespace OtaServer
                         if (SharedAppObjs.mtCmdUtils.Send(
                             (byte)GaldaRo.MtTypes.SREQ_SYS,
                             (byte)GaldaRo.MtCmds.Sys.OsalNvRead.Parameter.CmdID,
-                            dataBytes, txCmdText, 1000))
+                            dataBytes, txCmdText, MtMsg.TimeoutMs))
                         // Blocked Waiting For Response, Notice Delay Parameter
                         {
                             success = true;
@@ -3157,7 +3157,7 @@ namespace OtaServer
                                 if (SharedAppObjs.mtCmdUtils.Send(
                                     (byte)GaldaRo.MtTypes.SREQ_SYS, 
                                     (byte)GaldaRo.MtCmds.Sys.OsalNvWrite.Parameter.CmdID,
-                                    dataBytes, txCmdText, 1000))
+                                    dataBytes, txCmdText, MtMsg.TimeoutMs))
                                 // Blocked Waiting For Response, Notice Delay Parameter
                                 {
                                     success = true;

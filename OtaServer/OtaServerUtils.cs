@@ -192,47 +192,47 @@ namespace OtaServer
 
             switch (attrNameId)
             {
-                case 0x0:
+                case ZclOta.ATTRID_UPGRADE_SERVER_ID:
                     retStr = "Upgrade Server";
                     break;
 
-                case 0x1:
+                case ZclOta.ATTRID_FILE_OFFSET:
                     retStr = "File Offset";
                     break;
 
-                case 0x2:
+                case ZclOta.ATTRID_CURRENT_FILE_VERSION:
                     retStr = "File Version";
                     break;
 
-                case 0x3:
+                case ZclOta.ATTRID_CURRENT_ZIGBEE_STACK_VERSION:
                     retStr = "Stack Version";
                     break;
 
-                case 0x4:
+                case ZclOta.ATTRID_DOWNLOADED_FILE_VERSION:
                     retStr = "DL File Version";
                     break;
 
-                case 0x5:
+                case ZclOta.ATTRID_DOWNLOADED_ZIGBEE_STACK_VERSION:
                     retStr = "DL Stack Version";
                     break;
 
-                case 0x6:
+                case ZclOta.ATTRID_IMAGE_UPGRADE_STATUS:
                     retStr = "Upgrade Status";
                     break;
 
-                case 0x7:
+                case ZclOta.ATTRID_MANUFACTURER_ID:
                     retStr = "Manufacturer Id";
                     break;
 
-                case 0x8:
+                case ZclOta.ATTRID_IMAGE_TYPE_ID:
                     retStr = "Image Type Id";
                     break;
 
-                case 0x9:
+                case ZclOta.ATTRID_MINIMUM_BLOCK_REQ_DELAY:
                     retStr = "Minimum Block Req Delay";
                     break;
 
-                case 0xA:
+                case ZclOta.ATTRID_IMAGE_STAMP:
                     retStr = "Image Stamp";
                     break;
 
