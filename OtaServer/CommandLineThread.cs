@@ -337,7 +337,7 @@ namespace OtaServer
                                     NetDiscReq.Tx scanTx = new NetDiscReq.Tx();
                                     // One bit per channel: channel 11 gives 0x800 and channel 26
                                     // gives 0x4000000.
-                                    scanTx.channelMask = UInt32.Parse((1 << consoleArgs.channelNum).ToString());
+                                    scanTx.channelMask = (UInt32)(1 << consoleArgs.channelNum);
                                     scanTx.duration = 5;
                                     success = SharedAppObjs.mtOtaMsgs.MtNetworkDiscoveryRequest(scanTx);
 

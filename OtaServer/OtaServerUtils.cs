@@ -705,8 +705,7 @@ namespace OtaServer
         /// </summary>
         public string GetPanId(ushort panAddress)
         {
-            string panIdStr = "Pan 0x" + panAddress.ToString("X4");
-            return panIdStr;
+            return "Pan 0x" + panAddress.ToString("X4");
         }
 
         /// <summary>
@@ -714,8 +713,7 @@ namespace OtaServer
         /// </summary>
         public string GetNodeId(ushort nodeAddress)
         {
-            string nodeIdStr = "Node 0x" + nodeAddress.ToString("X4");
-            return nodeIdStr;
+            return "Node 0x" + nodeAddress.ToString("X4");
         }
 
 

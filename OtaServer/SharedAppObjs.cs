@@ -146,8 +146,7 @@ namespace OtaServer
 
         public void LogStartRxTx(string moduleName, string logMsg)
         {
-            GaldaRo.Logging.MsgType msgLevel = GaldaRo.Logging.MsgType.Debug;
-            GaldaRo.SharedObjects.log.Write(msgLevel, moduleName, logMsg + " - Processing Msg");
+            GaldaRo.SharedObjects.log.Write(GaldaRo.Logging.MsgType.Debug, moduleName, logMsg + " - Processing Msg");
 
             return;
         }
