@@ -9,15 +9,15 @@ namespace GaldaRo
         public const byte SUCCESS = 0x00;
         public const byte FAILURE = 0x01;
         public const byte INVALIDPARAMETER = 0x02;
-        public const byte INVALID_TASK = ((byte)3);
-        public const byte MSG_BUFFER_NOT_AVAIL =((byte)4);
-        public const byte INVALID_MSG_POINTER = ((byte)5);
-        public const byte INVALID_EVENT_ID = ((byte)6);
-        public const byte INVALID_INTERRUPT_ID = ((byte)7);
-        public const byte NO_TIMER_AVAIL = ((byte)8);
-        public const byte NV_ITEM_UNINIT = ((byte)9);
-        public const byte NV_OPER_FAILED = ((byte)10);
-        public const byte INVALID_MEM_SIZE = ((byte)11);
-        public const byte NV_BAD_ITEM_LEN = ((byte)12); 
+        public const byte INVALID_TASK = 0x03;
+        public const byte MSG_BUFFER_NOT_AVAIL = 0x04;
+        public const byte INVALID_MSG_POINTER = 0x05;
+        public const byte INVALID_EVENT_ID = 0x06;
+        public const byte INVALID_INTERRUPT_ID = 0x07;
+        public const byte NO_TIMER_AVAIL = 0x08;
+        public const byte NV_ITEM_UNINIT = 0x09;
+        public const byte NV_OPER_FAILED = 0x0A;
+        public const byte INVALID_MEM_SIZE = 0x0B;
+        public const byte NV_BAD_ITEM_LEN = 0x0C; 
     }
 }

@@ -31,9 +31,7 @@ namespace GaldaRo
         /// </summary>
         public bool Send(byte type, byte cmd, byte[] data, string cmdName)
         {
-            bool retVal = false;
-            retVal = Send(type, cmd, data, cmdName, 0);
-            return retVal;
+            return Send(type, cmd, data, cmdName, 0);
         }
 
         /// <summary>
