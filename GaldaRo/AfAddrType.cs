@@ -25,7 +25,7 @@ namespace GaldaRo
         public AfAddrType()
         {
             // Always eight bytes, the size of an extended address.
-            extAddr = new byte[8];
+            extAddr = new byte[ZComDef.Z_EXTADDR_LEN];
         }
     }
 }

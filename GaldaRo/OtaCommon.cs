@@ -193,7 +193,7 @@ namespace GaldaRo
 
                                                         if ((otaImageHeader.fieldControl & OTA_FC_DSF_PRESENT) == OTA_FC_DSF_PRESENT)
                                                         {
-                                                            dataUtils.UnloadDataBytes(data, 8, ref index, ref otaImageHeader.destIEEE, ref error);
+                                                            dataUtils.UnloadDataBytes(data, ZComDef.Z_EXTADDR_LEN, ref index, ref otaImageHeader.destIEEE, ref error);
                                                         }
 
                                                         if ((otaImageHeader.fieldControl & OTA_FC_HWV_PRESENT) == OTA_FC_HWV_PRESENT)
@@ -553,7 +553,7 @@ namespace GaldaRo
             addrType = new AfAddrType();
             addrType.mode       = AfAddrType.Mode.afAddr16Bit;
             addrType.shortAddr  = 0x0000;
-            addrType.extAddr    = new byte[8];
+            addrType.extAddr    = new byte[ZComDef.Z_EXTADDR_LEN];
             addrType.endPoint   = 0x00;
             addrType.panId      = 0x0000;
 
@@ -614,8 +614,8 @@ namespace GaldaRo
             public ushort maxHwVer;
             public OtaImageHeader()
             {
-                headerString = new byte[32];
-                destIEEE = new byte[8];
+                headerString = new byte[OTA_HEADER_STR_LEN];
+                destIEEE = new byte[ZComDef.Z_EXTADDR_LEN];
             }
         };
 
