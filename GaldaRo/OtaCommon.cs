@@ -232,7 +232,7 @@ namespace GaldaRo
         /// </summary>
         public bool OtaWriteHeader(OtaImageHeader header, ref byte[] data)
         {
-            bool isParsed = false;
+            bool success = false;
 
             if ((data != null) && (data.Length > 0))
             {
@@ -293,17 +293,17 @@ namespace GaldaRo
                                                             dataUtils.Load16Bits(ref data, ref index, header.minHwVer, ref error, false);
                                                             if (error)
                                                             {
-                                                                return isParsed;
+                                                                return success;
                                                             }
 
                                                             dataUtils.Load16Bits(ref data, ref index, header.maxHwVer, ref error, false);
                                                             if (error)
                                                             {
-                                                                return isParsed;
+                                                                return success;
                                                             }
                                                         }
 
-                                                        isParsed = !error;
+                                                        success = !error;
                                                     }
                                                 }
                                             }
@@ -316,7 +316,7 @@ namespace GaldaRo
                 }
             }
 
-            return isParsed;
+            return success;
         }
 
         /// <summary>
@@ -327,7 +327,7 @@ namespace GaldaRo
         /// </summary>
         public bool OtaGetFileName(ref string name, ZclOTA_FileID fileId, string text)
         {
-            bool isParsed = false;
+            bool success = false;
 
             if (name != null)
             {
@@ -377,10 +377,10 @@ namespace GaldaRo
 
                 name += ".zigbee";
 
-                isParsed = true;
+                success = true;
             }
 
-            return isParsed;
+            return success;
         }
 
         /// <summary>
@@ -436,7 +436,7 @@ namespace GaldaRo
         /// </summary>
         public bool OtaFileIdToStream(ZclOTA_FileID fileId, ref ArrayList stream, ref int index)
         {
-            bool isParsed = false;
+            bool success = false;
 
             if (stream != null)
             {
@@ -451,13 +451,13 @@ namespace GaldaRo
                         dataUtils.Load32Bits(ref stream, ref index, fileId.version, ref error, false);
                         if (!error)
                         {
-                            isParsed = true;
+                            success = true;
                         }
                     }
                 }
             }
 
-            return isParsed;
+            return success;
         }
 
         /// <summary>
@@ -503,7 +503,7 @@ namespace GaldaRo
         /// </summary>
         public bool OtaAfAddrToStream(AfAddrType addrType, ref ArrayList stream, ref int index)
         {
-            bool isParsed = false;
+            bool success = false;
 
             if (stream != null)
             {
@@ -531,14 +531,14 @@ namespace GaldaRo
                             dataUtils.Load16Bits(ref stream, ref index, addrType.panId, ref error, false);
                             if (!error)
                             {
-                                isParsed = true;
+                                success = true;
                             }
                         }
                     }
                 }
             }
 
-            return isParsed;
+            return success;
         }
 
         /// <summary>
