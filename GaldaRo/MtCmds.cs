@@ -24,10 +24,9 @@ namespace GaldaRo
             public class OsalNvRead
             {
                 /// <summary>
-                /// The name is passed as cmdName when sending and used for logging; "new" hides
-                /// nothing here since the class has no base besides object.
+                /// The name is passed as cmdName when sending and used for logging.
                 /// </summary>
-                new public const string name = "MT_SYS_OSAL_NV_READ";
+                public const string name = "MT_SYS_OSAL_NV_READ";
 
                 public class Parameter
                 {
@@ -53,7 +52,7 @@ namespace GaldaRo
 
             public class OsalNvWrite
             {
-                new public const string name = "MT_SYS_OSAL_NV_WRITE";
+                public const string name = "MT_SYS_OSAL_NV_WRITE";
 
                 public class Parameter
                 {
@@ -83,7 +82,7 @@ namespace GaldaRo
                 /// <summary>
                 /// The Rx class is empty because only the arrival of this indication matters.
                 /// </summary>
-                new public const string name = "MT_SYS_RESET_IND";
+                public const string name = "MT_SYS_RESET_IND";
                 
                 public class Rx
                 {
@@ -100,7 +99,7 @@ namespace GaldaRo
 
             public class CallbackSubCmd
             {
-                new public const string name = "MT_UTIL_CALLBACK_SUB_CMD";
+                public const string name = "MT_UTIL_CALLBACK_SUB_CMD";
                 public const CmdId CmdID = CmdId.CallbackSubCmd;
 
                 public class Tx
@@ -129,7 +128,7 @@ namespace GaldaRo
 
             public class Msg
             {
-                new public const string name = "MT_DEBUG_MSG";
+                public const string name = "MT_DEBUG_MSG";
 
                 public class Rx
                 {
@@ -158,7 +157,7 @@ namespace GaldaRo
 
             public class ReadAttributeReq
             {
-                new public const string name = "OTA_APP_READ_ATTRIBUTE_REQ";
+                public const string name = "OTA_APP_READ_ATTRIBUTE_REQ";
 
                 public class Parameter
                 {
@@ -186,7 +185,7 @@ namespace GaldaRo
 
             public class ImageNotifyReq
             {
-                new public const string name = "OTA_APP_IMAGE_NOTIFY_REQ";
+                public const string name = "OTA_APP_IMAGE_NOTIFY_REQ";
 
                 public class Parameter
                 {
@@ -209,7 +208,7 @@ namespace GaldaRo
 
             public class DiscoveryReq
             {
-                new public const string name = "OTA_APP_DISCOVERY_REQ";
+                public const string name = "OTA_APP_DISCOVERY_REQ";
 
                 public class Parameter
                 {
@@ -225,7 +224,7 @@ namespace GaldaRo
 
             public class JoinReq
             {
-                new public const string name = "OTA_APP_JOIN_REQ";
+                public const string name = "OTA_APP_JOIN_REQ";
 
                 public class Parameter
                 {
@@ -243,7 +242,7 @@ namespace GaldaRo
 
             public class LeaveReq
             {
-                new public const string name = "OTA_APP_LEAVE_REQ";
+                public const string name = "OTA_APP_LEAVE_REQ";
 
                 public class Parameter
                 {
@@ -259,7 +258,7 @@ namespace GaldaRo
 
             public class ReadAttrInd
             {
-                new public const string name = "OTA_APP_READ_ATTRIBUTE_IND";
+                public const string name = "OTA_APP_READ_ATTRIBUTE_IND";
 
                 public class Rx
                 {
@@ -276,7 +275,7 @@ namespace GaldaRo
 
             public class ImageNotifyRsp
             {
-                new public const string name = "OTA_APP_IMAGE_NOTIFY_RSP";
+                public const string name = "OTA_APP_IMAGE_NOTIFY_RSP";
 
                 public class Rx
                 {
@@ -285,7 +284,7 @@ namespace GaldaRo
 
             public class DeviceInd
             {
-                new public const string name = "OTA_APP_DEVICE_IND";
+                public const string name = "OTA_APP_DEVICE_IND";
 
                 public class Rx
                 {
@@ -296,7 +295,7 @@ namespace GaldaRo
 
             public class JoinInd
             {
-                new public const string name = "OTA_APP_JOIN_IND";
+                public const string name = "OTA_APP_JOIN_IND";
 
                 public class Rx
                 {
@@ -306,7 +305,7 @@ namespace GaldaRo
 
             public class EndpointInd
             {
-                new public const string name = "OTA_APP_ENDPOINT_IND";
+                public const string name = "OTA_APP_ENDPOINT_IND";
 
                 public class Rx
                 {
@@ -318,7 +317,7 @@ namespace GaldaRo
 
             public class DongleInd
             {
-                new public const string name = "OTA_APP_DONGLE_IND";
+                public const string name = "OTA_APP_DONGLE_IND";
 
                 public class Rx
                 {
@@ -361,7 +360,7 @@ namespace GaldaRo
 
             public class NetDiscReq
             {
-                new public const string name = "MT_NLME_NETWORK_DISCOVERY_REQ";
+                public const string name = "MT_NLME_NETWORK_DISCOVERY_REQ";
 
                 public class Parameter
                 {
@@ -382,7 +381,7 @@ namespace GaldaRo
 
             public class DataConf
             {
-                new public const string name = "MT_NLME_DATA_CONF";
+                public const string name = "MT_NLME_DATA_CONF";
 
                 public class Rx
                 {
@@ -393,7 +392,7 @@ namespace GaldaRo
 
             public class DataInd
             {
-                new public const string name = "MT_NLME_DATA_IND";
+                public const string name = "MT_NLME_DATA_IND";
                 
                 public class Rx
                 {
@@ -410,7 +409,7 @@ namespace GaldaRo
 
             public class JoinInd
             {
-                new public const string name = "MT_NLME_JOIN_IND";
+                public const string name = "MT_NLME_JOIN_IND";
 
                 public class Rx
                 {
@@ -422,7 +421,7 @@ namespace GaldaRo
 
             public class NetDiscConf
             {
-                new public const string name = "MT_NLME_NETWORK_DISCOVERY_CONF";
+                public const string name = "MT_NLME_NETWORK_DISCOVERY_CONF";
 
                 public class Rx
                 {
@@ -461,7 +460,7 @@ namespace GaldaRo
 
             public class FileReadReq
             {
-                new public const string name = "MT_OTA_FILE_READ_REQ";
+                public const string name = "MT_OTA_FILE_READ_REQ";
 
                 /// <summary>
                 /// FileReadReq and NextImgReq are received from the dongle, while FileReadRsp and
@@ -479,7 +478,7 @@ namespace GaldaRo
 
             public class NextImgReq
             {
-                new public const string name = "MT_OTA_NEXT_IMG_REQ";
+                public const string name = "MT_OTA_NEXT_IMG_REQ";
 
                 public class Rx
                 {
@@ -496,7 +495,7 @@ namespace GaldaRo
 
             public class FileReadRsp
             {
-                new public const string name = "MT_OTA_FILE_READ_RSP";
+                public const string name = "MT_OTA_FILE_READ_RSP";
 
                 public class Parameter
                 {
@@ -514,7 +513,7 @@ namespace GaldaRo
 
             public class NextImgRsp
             {
-                new public const string name = "MT_OTA_NEXT_IMG_RSP";
+                public const string name = "MT_OTA_NEXT_IMG_RSP";
 
                 public class Parameter
                 {
@@ -533,7 +532,7 @@ namespace GaldaRo
 
             public class StatusInd
             {
-                new public const string name = "MT_OTA_STATUS_IND";
+                public const string name = "MT_OTA_STATUS_IND";
 
                 public class Rx
                 {
