@@ -1840,7 +1840,7 @@ namespace OtaServer
                                         // Only status type 0 is forwarded as download complete.
                                         // Other types are logged and still count as success.
                                         if ((DownloadCompleteIndicationCallback != null) &&
-                                            (statusIndRx.type == 0))
+                                            (statusIndRx.type == OtaCommon.MT_OTA_DL_COMPLETE))
                                         {
                                             DownloadCompleteIndicationCallback(statusIndRx);
                                         }
