@@ -48,7 +48,7 @@ namespace SerialBootTool
             this.btnEncryptImage = new System.Windows.Forms.Button();
             this.gbImageTransfer = new System.Windows.Forms.GroupBox();
             this.btnCancel = new System.Windows.Forms.Button();
-            this.msOtaServer = new System.Windows.Forms.MenuStrip();
+            this.msSerialBootTool = new System.Windows.Forms.MenuStrip();
             this.tsmiFile = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiExit = new System.Windows.Forms.ToolStripMenuItem();
             this.tsmiOptions = new System.Windows.Forms.ToolStripMenuItem();
@@ -64,7 +64,7 @@ namespace SerialBootTool
             this.gbSerialBootPort.SuspendLayout();
             this.ssSerialBootTool.SuspendLayout();
             this.gbImageTransfer.SuspendLayout();
-            this.msOtaServer.SuspendLayout();
+            this.msSerialBootTool.SuspendLayout();
             this.SuspendLayout();
             // 
             // gbImageSelect
@@ -280,17 +280,17 @@ namespace SerialBootTool
             this.btnCancel.UseVisualStyleBackColor = true;
             this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
             // 
-            // msOtaServer
+            // msSerialBootTool
             // 
-            this.msOtaServer.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.msSerialBootTool.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.tsmiFile,
             this.tsmiOptions,
             this.tsmiAbout});
-            this.msOtaServer.Location = new System.Drawing.Point(0, 0);
-            this.msOtaServer.Name = "msOtaServer";
-            this.msOtaServer.Size = new System.Drawing.Size(673, 24);
-            this.msOtaServer.TabIndex = 25;
-            this.msOtaServer.Text = "menuStrip1";
+            this.msSerialBootTool.Location = new System.Drawing.Point(0, 0);
+            this.msSerialBootTool.Name = "msSerialBootTool";
+            this.msSerialBootTool.Size = new System.Drawing.Size(673, 24);
+            this.msSerialBootTool.TabIndex = 25;
+            this.msSerialBootTool.Text = "menuStrip1";
             // 
             // tsmiFile
             // 
@@ -378,7 +378,7 @@ namespace SerialBootTool
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(673, 324);
-            this.Controls.Add(this.msOtaServer);
+            this.Controls.Add(this.msSerialBootTool);
             this.Controls.Add(this.gbImageTransfer);
             this.Controls.Add(this.ssSerialBootTool);
             this.Controls.Add(this.gbSerialBootPort);
@@ -401,8 +401,8 @@ namespace SerialBootTool
             this.ssSerialBootTool.PerformLayout();
             this.gbImageTransfer.ResumeLayout(false);
             this.gbImageTransfer.PerformLayout();
-            this.msOtaServer.ResumeLayout(false);
-            this.msOtaServer.PerformLayout();
+            this.msSerialBootTool.ResumeLayout(false);
+            this.msSerialBootTool.PerformLayout();
             this.ResumeLayout(false);
             this.PerformLayout();
 
@@ -429,7 +429,7 @@ namespace SerialBootTool
         private System.Windows.Forms.Button btnEncryptImage;
         private System.Windows.Forms.GroupBox gbImageTransfer;
         private System.Windows.Forms.Button btnCancel;
-        private System.Windows.Forms.MenuStrip msOtaServer;
+        private System.Windows.Forms.MenuStrip msSerialBootTool;
         private System.Windows.Forms.ToolStripMenuItem tsmiFile;
         private System.Windows.Forms.ToolStripMenuItem tsmiExit;
         private System.Windows.Forms.ToolStripMenuItem tsmiOptions;
