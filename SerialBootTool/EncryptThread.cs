@@ -127,7 +127,7 @@ namespace SerialBootTool
             SbControl.ServerState nextState = SbControl.ServerState.Handshake;
 
             byte percentComplete = 0;
-            byte percentCompleteAux = 0;
+            byte lastPercentComplete = 0;
             string tmpStr = string.Empty;
 
             // Cleared so that data from an earlier run is not read back as this run's result.
@@ -279,10 +279,10 @@ namespace SerialBootTool
                             {
                                 // Only increases are reported, so the callback sees each
                                 // percentage at most once.
-                                if (percentComplete > percentCompleteAux)
+                                if (percentComplete > lastPercentComplete)
                                 {
                                     ReportProgressCallback(percentComplete);
-                                    percentCompleteAux = percentComplete;
+                                    lastPercentComplete = percentComplete;
                                 }
                             }
                         }

@@ -118,13 +118,13 @@ namespace SerialBootTool
             SharedAppObjs.sbControl.state = SbControl.ServerState.Handshake;
 
             int timeoutMs = 0;
-            int timeoutRetryMs = 0;
+            int retryCount = 0;
 
             // The state to enter once sendDoneEvent fires; each state sets it after issuing its
             // command, so a response advances the machine.
             SbControl.ServerState stateAfterSendDone = SharedAppObjs.sbControl.state;
 
-            int timeoutRetryCount = 0;
+            int retryLimit = 0;
 
             byte[] imagePacket = null;
 
@@ -171,7 +171,7 @@ namespace SerialBootTool
 
                                 // Post-increment: the count that triggers failure is one above the
                                 // limit, e.g. with a limit of 5 the sixth timeout ends the load.
-                                if (timeoutRetryMs++ >= timeoutRetryCount)
+                                if (retryCount++ >= retryLimit)
                                 {
                                     string txt = "Device Command Response Timeout" + Environment.NewLine +
                                                  "Operation State = " + SharedAppObjs.sbControl.state + Environment.NewLine;
@@ -197,10 +197,10 @@ namespace SerialBootTool
                                 // Reset before changing state so one response cannot advance two
                                 // steps.
                                 SharedAppObjs.sbControl.sendDoneEvent.Reset();
-                                timeoutRetryMs = 0;
+                                retryCount = 0;
                                 // After the first response, the 200-try handshake limit gives way
                                 // to the normal retry limit.
-                                timeoutRetryCount = (int)SbControl.SB_MAX_RETRIES;
+                                retryLimit = (int)SbControl.SB_MAX_RETRIES;
                                 ChangeState(stateAfterSendDone);
                             }
                             break;
@@ -223,9 +223,9 @@ namespace SerialBootTool
 
                 // A nonzero count means the state switch below resends the last command instead of
                 // preparing a new one.
-                if (timeoutRetryMs > 0)
+                if (retryCount > 0)
                 {
-                    string retryStr = "Retrying Last Operation -> Retry Count = " + timeoutRetryMs;
+                    string retryStr = "Retrying Last Operation -> Retry Count = " + retryCount;
                     SharedObjects.log.Write(Logging.MsgType.Info, moduleName, retryStr);
                 }
 
@@ -241,7 +241,7 @@ namespace SerialBootTool
                             // For ZIGBEE, even retries send a handshake and odd retries send a
                             // reboot-to-app request, so the handshake keeps alternating until the
                             // device answers.
-                            if ((timeoutRetryMs % 2) == 0) 
+                            if ((retryCount % 2) == 0) 
                             {
                                 SharedAppObjs.sbServer.SendHandshake();
                             }
@@ -254,14 +254,14 @@ namespace SerialBootTool
                         stateAfterSendDone = SbControl.ServerState.Write;
                         // The handshake is polled every 50 ms up to 200 times, about 10 seconds.
                         timeoutMs = 50;
-                        timeoutRetryCount = 200;
+                        retryLimit = 200;
                         break;
 
                     case SbControl.ServerState.Write:
                         {
                             // A new packet is fetched only on a first try; a retry resends the
                             // same imagePacket at the same offset.
-                            if (timeoutRetryMs == 0)
+                            if (retryCount == 0)
                             {
                                 loadSuccess = SharedAppObjs.sbServer.GetNextDataSet(ref SharedAppObjs.sbControl, out imagePacket);
                                 if (loadSuccess == false)
@@ -325,7 +325,7 @@ namespace SerialBootTool
                             // A zero wait with no retries makes the next pass poll only and go
                             // straight to Validate.
                             timeoutMs = 0;
-                            timeoutRetryMs = 0;
+                            retryCount = 0;
                             // The Validate step sends the read before any response arrives, so the
                             // state is changed here directly.
                             ChangeState(stateAfterSendDone);
@@ -333,7 +333,7 @@ namespace SerialBootTool
                         break;
                     case SbControl.ServerState.Validate:
                         {
-                            if (timeoutRetryMs == 0)
+                            if (retryCount == 0)
                             {
                                 SharedAppObjs.sbControl.seqNum++;
                                 // After the rollover from 0xFFFF every later packet moves the

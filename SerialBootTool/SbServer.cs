@@ -1395,52 +1395,52 @@ namespace SerialBootTool
         // ------------------------
 		public string GetServerStateStr(SbControl.ServerState serverState)
         {
-            string rxStr = string.Empty;
+            string stateStr = string.Empty;
 
             switch (serverState)
             {
                 case SbControl.ServerState.Idle:
-                    rxStr = "Idle";
+                    stateStr = "Idle";
                     break;
 
                 case SbControl.ServerState.Handshake:
-                    rxStr = "Handshake";
+                    stateStr = "Handshake";
                     break;
 
                 case SbControl.ServerState.Write:
-                    rxStr = "Write Image";
+                    stateStr = "Write Image";
                     break;
 
                 case SbControl.ServerState.PrepValidate:
-                    rxStr = "Prep Valdiate";
+                    stateStr = "Prep Valdiate";
                     break;
 
                 case SbControl.ServerState.Validate:
-                    rxStr = "Validate Image";
+                    stateStr = "Validate Image";
                     break;
 
                 case SbControl.ServerState.Enable:
-                    rxStr = "Enable Target";
+                    stateStr = "Enable Target";
                     break;
 
                 case SbControl.ServerState.Encrypt:
-                    rxStr = "Encrypt Image";
+                    stateStr = "Encrypt Image";
                     break;
 
                 case SbControl.ServerState.ReadEncrypt:
-                    rxStr = "Read Encrypt Image";
+                    stateStr = "Read Encrypt Image";
                     break;
 
                 case SbControl.ServerState.Cancel:
-                    rxStr = "Cancel Operation";
+                    stateStr = "Cancel Operation";
                     break;
 
                 default:
-                    rxStr = "Unknown Server State 0x" + ((int)serverState).ToString("X2");
+                    stateStr = "Unknown Server State 0x" + ((int)serverState).ToString("X2");
                     break;
             }
 
-            return (rxStr);
+            return (stateStr);
         }
 
 

@@ -1631,16 +1631,16 @@ namespace SerialBootTool
         private bool GetDeviceFamily()
         {
             bool result = false;
-            DeviceFamilySelect deviceFamily = new DeviceFamilySelect();
+            DeviceFamilySelect deviceFamilySelect = new DeviceFamilySelect();
             // The dialog opens with the current stored family preselected.
-            deviceFamily.SetDeviceFamily((DeviceFamilySelect.DeviceFamily)Properties.Settings.Default.DeviceFamily);
-            deviceFamily.ShowDialog(this);
-            if (deviceFamily.DialogResult == DialogResult.OK)
+            deviceFamilySelect.SetDeviceFamily((DeviceFamilySelect.DeviceFamily)Properties.Settings.Default.DeviceFamily);
+            deviceFamilySelect.ShowDialog(this);
+            if (deviceFamilySelect.DialogResult == DialogResult.OK)
             {
                 // The family is stored as its int value and cast back to the enum where it is
                 // read.
-                Properties.Settings.Default.DeviceFamily = (int)deviceFamily.GetDeviceFamily();
-                tsslDeviceFamily.Text = deviceFamily.GetDeviceFamily().ToString();
+                Properties.Settings.Default.DeviceFamily = (int)deviceFamilySelect.GetDeviceFamily();
+                tsslDeviceFamily.Text = deviceFamilySelect.GetDeviceFamily().ToString();
                 result = true;
             }
 
@@ -1652,8 +1652,8 @@ namespace SerialBootTool
         //-----------------------------------
         private void SerialBootTool_Resize(object sender, EventArgs e)
         {
-            Size size1 = this.Size;
-            if (size1.Height > this.MinimumSize.Height)
+            Size size = this.Size;
+            if (size.Height > this.MinimumSize.Height)
             {
                 // Pins the height to MinimumSize.Height, so the window can only be widened. With
                 // the designer's 689 x 362 minimum, a resize to 900 x 500 ends as 900 x 362.
