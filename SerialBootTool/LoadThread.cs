@@ -160,7 +160,7 @@ namespace SerialBootTool
 
                     switch (waitHandleIndex)
                     {
-                        case (int)WaitHandle.WaitTimeout:
+                        case WaitHandle.WaitTimeout:
                             {
                                 // A zero wait only polls the events, so a timeout here is the
                                 // normal path and counts no retry.
@@ -189,10 +189,10 @@ namespace SerialBootTool
                             }
                             break;
                         // Exit and pause end the load through the flag check after the switch.
-                        case (int)0:            // threadCtrl.eventExit
-                        case (int)1:            // threadCtrl.eventPause
+                        case 0:            // threadCtrl.eventExit
+                        case 1:            // threadCtrl.eventPause
                             break;
-                        case (int)2:            // sb.sendDoneEvent
+                        case 2:            // sb.sendDoneEvent
                             {
                                 // Reset before changing state so one response cannot advance two
                                 // steps.
@@ -200,7 +200,7 @@ namespace SerialBootTool
                                 retryCount = 0;
                                 // After the first response, the 200-try handshake limit gives way
                                 // to the normal retry limit.
-                                retryLimit = (int)SbControl.SB_MAX_RETRIES;
+                                retryLimit = SbControl.SB_MAX_RETRIES;
                                 ChangeState(stateAfterSendDone);
                             }
                             break;
@@ -297,9 +297,9 @@ namespace SerialBootTool
 
                             // The configured timeout is split over the retries, e.g. 5000 ms gives
                             // 1000 ms per try; a value of 5 or less is used as is.
-                            if (ConfigData.loadTimeout > (int)SbControl.SB_MAX_RETRIES)
+                            if (ConfigData.loadTimeout > SbControl.SB_MAX_RETRIES)
                             {
-                                timeoutMs = ConfigData.loadTimeout / (int)SbControl.SB_MAX_RETRIES;
+                                timeoutMs = ConfigData.loadTimeout / SbControl.SB_MAX_RETRIES;
                             }
                             else
                             {
@@ -363,9 +363,9 @@ namespace SerialBootTool
                                 break;
                             }
 
-                            if (ConfigData.loadTimeout > (int)SbControl.SB_MAX_RETRIES)
+                            if (ConfigData.loadTimeout > SbControl.SB_MAX_RETRIES)
                             {
-                                timeoutMs = ConfigData.loadTimeout / (int)SbControl.SB_MAX_RETRIES;
+                                timeoutMs = ConfigData.loadTimeout / SbControl.SB_MAX_RETRIES;
                             }
                             else
                             {

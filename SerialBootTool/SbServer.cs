@@ -634,13 +634,13 @@ namespace SerialBootTool
                             goto HandshakeError;
                         }
 
-                        handshakeRx.maxDataLen = (uint)dataUtils.Unload32Bits(mtMsg.data, ref index, ref dataErr, false);
+                        handshakeRx.maxDataLen = dataUtils.Unload32Bits(mtMsg.data, ref index, ref dataErr, false);
                         if (dataErr)
                         {
                             goto HandshakeError;
                         }
 
-                        handshakeRx.pageSize = (uint)dataUtils.Unload32Bits(mtMsg.data, ref index, ref dataErr, false);
+                        handshakeRx.pageSize = dataUtils.Unload32Bits(mtMsg.data, ref index, ref dataErr, false);
                         if (dataErr)
                         {
                             goto HandshakeError;
@@ -665,7 +665,7 @@ namespace SerialBootTool
                             sbControl.deviceType = SbControl.DeviceType.Unknown;
                             // Revision 0 means 2-byte addresses, 64-byte blocks, and unknown type
                             // and page size. Later reads and writes depend on these values.
-                            sbControl.rwBufferLen = (uint)SB_DEFAULT_RW_BUF_LEN;
+                            sbControl.rwBufferLen = SB_DEFAULT_RW_BUF_LEN;
                             sbControl.devicePageSize = SB_PAGE_SIZE_UNKNOWN;
                             sbControl.addrFieldLen = 2;
                             break;
@@ -1293,7 +1293,7 @@ namespace SerialBootTool
             }
             // The result of AddAddressLength is overwritten by Send, so an encoding failure here
             // does not stop the read.
-            rc = this.AddAddressLength(address, ref txData, ref index, ref dataErrRead, (uint)transferLen, ref SharedAppObjs.sbControl);
+            rc = this.AddAddressLength(address, ref txData, ref index, ref dataErrRead, transferLen, ref SharedAppObjs.sbControl);
 
             // -------------------
             // Send Message
