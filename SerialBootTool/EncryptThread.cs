@@ -186,7 +186,7 @@ namespace SerialBootTool
                             // Send command done
                             SharedAppObjs.sbControl.sendDoneEvent.Reset();
                             timeoutCount = 0;
-                            timeoutMax = 5;
+                            timeoutMax = SbControl.SB_MAX_RETRIES;
                             // ChangeState ignores a move to the same state, so ReadEncrypt stays
                             // in ReadEncrypt for the next block. It also never overwrites Idle or
                             // Cancel set elsewhere.
@@ -265,8 +265,8 @@ namespace SerialBootTool
                             // Timeouts above 5 are split into fifths, for example 1000 becomes 200
                             // ms per wait, about 1200 ms over the 6 allowed waits. Values of 5 or
                             // less are used as they are.
-                            if (ConfigData.loadTimeout > 5)
-                                eventTimeout = ConfigData.loadTimeout / 5;
+                            if (ConfigData.loadTimeout > SbControl.SB_MAX_RETRIES)
+                                eventTimeout = ConfigData.loadTimeout / SbControl.SB_MAX_RETRIES;
                             else
                                 eventTimeout = ConfigData.loadTimeout;
 

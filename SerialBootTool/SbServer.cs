@@ -787,7 +787,7 @@ namespace SerialBootTool
                     // -----------------------
                     // Unload Signature Bytes
                     // -----------------------
-                    dataUtils.UnloadDataBytes(mtMsg.data, 16, ref index, ref cryptRx.signature, ref dataErr);
+                    dataUtils.UnloadDataBytes(mtMsg.data, Crypt.signatureLength, ref index, ref cryptRx.signature, ref dataErr);
                     if (!dataErr)
                     {
                         SharedObjects.log.Write(Logging.MsgType.Debug, moduleName, 

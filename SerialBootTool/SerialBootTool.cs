@@ -685,7 +685,7 @@ namespace SerialBootTool
                 else if (SharedAppObjs.deviceFamily == DeviceFamilySelect.DeviceFamily.BLE)
                 {
                     // force boot
-                    result = SharedAppObjs.bleCmdUtils.Send(0x01, 0xFE83, null, "UTIL_ForceBoot");
+                    result = SharedAppObjs.bleCmdUtils.Send((byte)BleCmds.PacketType.Command, 0xFE83, null, "UTIL_ForceBoot");
                     // A false result means the command was not accepted for sending. It is
                     // reported through the same path as other command send errors.
                     if (result == false)

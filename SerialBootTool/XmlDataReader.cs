@@ -72,7 +72,7 @@ namespace SerialBootTool
                         {
                             // The accepted range is -1 through int.MaxValue, and 5000 is passed as
                             // the default.
-                            status = xmlDataReaderUtils.GetInt32(xmlDoc, xmlFileName, "load_timeout", "Load Timeout", ref ConfigData.loadTimeout, -1, int.MaxValue, 5000, moduleName);
+                            status = xmlDataReaderUtils.GetInt32(xmlDoc, xmlFileName, "load_timeout", "Load Timeout", ref ConfigData.loadTimeout, -1, int.MaxValue, ConfigData.DefaultLoadTimeout, moduleName);
                             if (status == true)
                             {
                                 status = xmlDataReaderUtils.GetBool(xmlDoc, xmlFileName, "show_no_reset_vector_verify", "Show No Reset Vector Verify", ref ConfigData.showNoResetVectorVerify, false, moduleName);
