@@ -74,8 +74,7 @@ namespace SerialBootTool
                             break;
                     }
 
-                    bool success;
-                    success = EncryptHandler();
+                    bool success = EncryptHandler();
 
                     // The completion callback fires only when the run wasn't cut short by a pause
                     // or an exit.

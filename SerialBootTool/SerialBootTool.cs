@@ -196,8 +196,7 @@ namespace SerialBootTool
         //-----------------------------------
         public bool TxDataQueue(TxDataThread.TxData txData)
         {
-            bool result = SharedAppObjs.ioThreadMgr.txData.dataQ.AddQTail(txData);
-            return (result);
+            return SharedAppObjs.ioThreadMgr.txData.dataQ.AddQTail(txData);
         }
 
         //-----------------------------------
@@ -219,8 +218,7 @@ namespace SerialBootTool
         {
             // rxData.tag comes from comParserData.tag in DataParser and must hold an MtMsg. The
             // cast throws otherwise.
-            MtMsg mtMsg = new MtMsg();
-            mtMsg = (MtMsg)rxData.tag;
+            MtMsg mtMsg = (MtMsg)rxData.tag;
             SharedAppObjs.sbServer.ProcessResponse(mtMsg);
         }
 
