@@ -3,7 +3,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections;
 using GaldaRo;
-using GaldaRo.Ports;
 using static GaldaRo.SbCmds;
 using static SerialBootTool.SerialBootTool;
 
