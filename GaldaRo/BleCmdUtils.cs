@@ -22,11 +22,7 @@ namespace GaldaRo
         /// </summary>
         public bool Send(byte packetType, ushort cmdOpCode, byte[] data, string cmdName)
         {
-            bool status = false;
-
-            status = Send(packetType, cmdOpCode, data, cmdName, 0);
-
-            return status;
+            return Send(packetType, cmdOpCode, data, cmdName, 0);
         }
 
         /// <summary>

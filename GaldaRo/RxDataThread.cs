@@ -271,7 +271,6 @@ namespace GaldaRo
 
             if (newStopWaitEvent != null)
             {
-                stopWaitEvent = new TxDataThread.StopWaitEvent();
                 stopWaitEvent = newStopWaitEvent;
             }
             else

@@ -485,8 +485,7 @@ namespace GaldaRo
                     DisplayMsgCallback(MsgBox.MsgTypes.Warning, errMsg);
                 }
 
-                MsgBox.MsgResult response = MsgBox.MsgResult.Yes;
-                response = msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Warning, MsgBox.MsgButtons.YesNo,
+                MsgBox.MsgResult response = msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Warning, MsgBox.MsgButtons.YesNo,
                                 MsgBox.MsgResult.Yes, errMsg, moduleName);
                 if (response == MsgBox.MsgResult.Yes)
                 {
