@@ -127,15 +127,15 @@ namespace SerialBootTool
 
             byte percentComplete = 0;
             byte lastPercentComplete = 0;
-            string tmpStr = string.Empty;
+            string msg = string.Empty;
 
             // Cleared so that data from an earlier run is not read back as this run's result.
             SharedAppObjs.sbControl.encryptData = null;
 
-            tmpStr = "Connecting To Target...";
+            msg = "Connecting To Target...";
             if (GuiStatusMsgCallback != null)
-                GuiStatusMsgCallback(tmpStr);
-            SharedObjects.log.Write(Logging.MsgType.Info, moduleName, tmpStr);
+                GuiStatusMsgCallback(msg);
+            SharedObjects.log.Write(Logging.MsgType.Info, moduleName, msg);
 
 
             // Wait until the state has gone back to idle or an error occurred
@@ -170,11 +170,11 @@ namespace SerialBootTool
                             if ((eventTimeout != 0) && (timeoutCount++ >= timeoutMax))
                             {
                                 // We have an error and need to inform the user
-                                tmpStr = "Device Command Response Timeout" + Environment.NewLine +
+                                msg = "Device Command Response Timeout" + Environment.NewLine +
                                          "Operation State = " + SharedAppObjs.sbControl.state + Environment.NewLine;
                                 if ((SharedAppObjs.sbControl.state == SbControl.ServerState.Write) || (SharedAppObjs.sbControl.state == SbControl.ServerState.Validate))
-                                    tmpStr += "Offset = " + SharedAppObjs.sbControl.seqNum + Environment.NewLine;
-                                msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, tmpStr, moduleName);
+                                    msg += "Offset = " + SharedAppObjs.sbControl.seqNum + Environment.NewLine;
+                                msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
 
                                 // Quit if we timeout too often
                                 sharedAppObjs.StopTransfer(SbControl.Result.NoResponse);
@@ -192,8 +192,8 @@ namespace SerialBootTool
                             ChangeState(nextState);
                             break;
                         default:        // Unknown index
-                            tmpStr = "Unknown Thread Handle Index 0x" + index.ToString();
-                            msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, tmpStr, moduleName);
+                            msg = "Unknown Thread Handle Index 0x" + index.ToString();
+                            msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
                             sharedAppObjs.StopTransfer(SbControl.Result.Failure);
                             success = false;
                             break;
@@ -222,10 +222,10 @@ namespace SerialBootTool
                         break;
 
                     case SbControl.ServerState.Encrypt:
-                        tmpStr = "Requesting Encrypt...";
+                        msg = "Requesting Encrypt...";
                         if (GuiStatusMsgCallback != null)
-                            GuiStatusMsgCallback(tmpStr);
-                        SharedObjects.log.Write(Logging.MsgType.Info, moduleName, tmpStr);
+                            GuiStatusMsgCallback(msg);
+                        SharedObjects.log.Write(Logging.MsgType.Info, moduleName, msg);
 
                         success = SharedAppObjs.sbServer.SendCrypt();
                         if (success == false)
@@ -250,8 +250,8 @@ namespace SerialBootTool
 
                         // The address is shown as addrOffset*4, so an offset of 0x40 shows as
                         // 0x00000100.
-                        tmpStr = "Reading Encrypt Binary " + SharedAppObjs.sbControl.seqNum.ToString() + " Address = 0x" + (SharedAppObjs.sbControl.addrOffset * 4).ToString("X8");
-                        SharedObjects.log.Write(Logging.MsgType.Info, moduleName, tmpStr);
+                        msg = "Reading Encrypt Binary " + SharedAppObjs.sbControl.seqNum.ToString() + " Address = 0x" + (SharedAppObjs.sbControl.addrOffset * 4).ToString("X8");
+                        SharedObjects.log.Write(Logging.MsgType.Info, moduleName, msg);
 
                         success = SharedAppObjs.sbServer.SendRead(SharedAppObjs.sbControl.addrOffset);
                         if (success == false)
@@ -301,8 +301,8 @@ namespace SerialBootTool
                         break;
 
                     default:
-                        tmpStr = "Unknown Server State = " + SharedAppObjs.sbControl.state;
-                        msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, tmpStr, moduleName);
+                        msg = "Unknown Server State = " + SharedAppObjs.sbControl.state;
+                        msgBox.UserMsgBox(SharedObjects.mainWin, MsgBox.MsgTypes.Error, msg, moduleName);
                         sharedAppObjs.StopTransfer(SbControl.Result.Failure);
                         success = false;
                         break;
@@ -312,19 +312,19 @@ namespace SerialBootTool
             // Don't do this stuff if paused or exiting
             if (threadCtrl.exitThread == false && threadCtrl.pauseThread == false)
             {
-                tmpStr = serialBootToolUtils.GetResultStr(SharedAppObjs.sbControl.result);
+                msg = serialBootToolUtils.GetResultStr(SharedAppObjs.sbControl.result);
 
                 if (GuiStatusMsgCallback != null)
-                    GuiStatusMsgCallback(tmpStr);
+                    GuiStatusMsgCallback(msg);
 
                 if (SharedAppObjs.sbControl.result == SbControl.Result.Success)
                 {
-                    SharedObjects.log.Write(Logging.MsgType.Info, moduleName, tmpStr);
+                    SharedObjects.log.Write(Logging.MsgType.Info, moduleName, msg);
                     success = true;
                 }
                 else
                 {
-                    SharedObjects.log.Write(Logging.MsgType.Error, moduleName, tmpStr);
+                    SharedObjects.log.Write(Logging.MsgType.Error, moduleName, msg);
                     success = false;
                 }
             }
@@ -362,10 +362,10 @@ namespace SerialBootTool
                 (SharedAppObjs.sbControl.state != newState))
             {
                 // Update the GUI
-                string tmpStr = SharedAppObjs.sbServer.GetServerStateStr(newState);
+                string msg = SharedAppObjs.sbServer.GetServerStateStr(newState);
                 if (GuiStatusMsgCallback != null)
-                    GuiStatusMsgCallback(tmpStr);
-                SharedObjects.log.Write(Logging.MsgType.Info, moduleName, tmpStr);
+                    GuiStatusMsgCallback(msg);
+                SharedObjects.log.Write(Logging.MsgType.Info, moduleName, msg);
 
 
                 // Save the new state
