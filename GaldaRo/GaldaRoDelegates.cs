@@ -10,14 +10,3 @@ namespace GaldaRo
     /// </summary>
     public delegate void ReportProgressDelegate(byte progress);
 }
-
-/// <summary>
-/// Named by a using only. A namespace with no type in it is not written to the assembly, so this
-/// one holds an empty internal class to be seen by the programs that name it.
-/// </summary>
-namespace GaldaRo.Ports
-{
-    internal static class PortsNamespace
-    {
-    }
-}
